@@ -1,0 +1,654 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.Data.SqlClient;
+using System.Collections;
+using DBML.Provider;
+using DBML.Interface.Provider;
+
+namespace DBML.Common.Provider
+{
+	/// <summary>
+	/// Summary description for SqlProvider.
+	/// </summary>
+	public class SqlProvider: IProvider{
+		/// <summary>
+		/// Shared by every instance; RunReader bumps it and traces the running total, so the count
+		/// spans all providers in the process.
+		/// </summary>
+		private static int queryCounter = 0;
+		/// <summary>
+		/// One connection and one command are reused by every call, so an instance must not run two
+		/// queries at once or keep a reader open while starting another.
+		/// </summary>
+		private SqlConnection con;
+		private SqlCommand cmd;
+		private SqlTransaction transaction;
+		public SqlProvider(string connectionString){
+			Initialize(connectionString);
+		}
+
+		public void CloseConnection(){
+			if(con.State == ConnectionState.Open)
+				con.Close();
+		}
+		#region Hack this space to continue work
+
+		/// <summary>
+		/// Resets the command to plain text and drops any transaction; later stored-procedure calls
+		/// rely on switching back to Text after they run.
+		/// </summary>
+		public void Initialize(string parameters){
+			con = new SqlConnection(parameters);
+			cmd = new SqlCommand();
+			cmd.CommandType = CommandType.Text;
+			cmd.Connection = con;
+			transaction = null;
+		}
+
+		public void ChangeDatabase(string db){
+			con.ChangeDatabase(db);
+		}
+		public void Run(string sql){
+			try{
+				cmd.CommandText = sql;
+				// Opening fails if the connection is already open, for example while a reader from
+				// RunReader is still unread.
+				con.Open();
+				cmd.ExecuteNonQuery();
+			}finally{
+				con.Close();
+			}
+		}
+		public int RunInt(string sql){
+			try{
+				con.Open();
+				cmd.CommandText = sql;
+				// Unboxes through decimal, so the scalar must come back as a decimal, such as the
+				// numeric result of SELECT @@IDENTITY; an int or null result throws an invalid
+				// cast.
+				int i =(int) (decimal)cmd.ExecuteScalar();
+				return i;
+			}finally{
+				con.Close();
+			}
+		}
+		/// <summary>
+		/// The caller must close the reader, because CommandBehavior.CloseConnection is what closes
+		/// the shared connection again.
+		/// </summary>
+		public IDataReader RunReader(string sql){
+			con.Open();
+			cmd.CommandText = sql;
+			queryCounter++;
+			Trace.WriteLine("QueryCounter=" + queryCounter.ToString());
+			return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+		}
+		public object RunScalar(string sql){
+			try{
+				cmd.CommandText = sql;
+				con.Open();
+				object o = cmd.ExecuteScalar();
+				// The finally block closes the connection as well; closing twice is harmless.
+				con.Close();
+				return o;
+			}finally{
+				con.Close();
+			}
+		}
+		/// <summary>
+		/// Uses the parameters the caller put into Parameters beforehand. Fill opens and closes the
+		/// connection by itself.
+		/// </summary>
+		public DataSet RunSp(string spName){
+			DataSet ds = new DataSet();
+			try{
+				SqlDataAdapter da = new SqlDataAdapter();
+				da.SelectCommand = cmd;
+				cmd.CommandText = spName;
+				cmd.CommandType = CommandType.StoredProcedure;
+
+				da.Fill(ds);
+				// Reached only when Fill succeeds; if it throws, the command stays in
+				// StoredProcedure mode with its old parameters.
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();				
+			}finally{
+				con.Close();
+			}
+			return ds;
+		}
+		public System.Data.Common.DbParameterCollection Parameters{
+			get{
+				return cmd.Parameters;
+			}	
+		}
+		/// <summary>
+		/// The copy gets its own connection and command but none of this instance's parameters or
+		/// transaction.
+		/// </summary>
+		public IProvider Clone()
+		{
+			SqlProvider prov = new SqlProvider(con.ConnectionString);
+			return prov;
+		}
+
+		#endregion
+		
+		#region Hack this space to continue work
+		public IDbConnection GetConnection(){
+			return con;
+		}
+
+		#region Transaction
+
+		public void BeginTransaction(){
+			// The shared command is never enlisted in this transaction, and Run and RunReader open
+			// and close the connection around each call.
+			transaction = con.BeginTransaction();
+		}
+
+		public void CommitTransaction(){
+			if( transaction!= null)
+				transaction.Commit();
+		}
+		public void RoolBacktransaction(){
+			if(transaction != null)
+				transaction.Rollback();
+		}
+		public bool SupportsTransaction{
+			get{
+				return true;
+			}
+		}
+
+
+		public bool SupportsSp{
+			get{
+				return true;
+			}
+		}
+
+
+		#endregion
+		public string[] Databases(){
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_databases";
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			// Resetting here is safe because the reader is already running; the next query on this
+			// instance expects a Text command with no parameters.
+			cmd.CommandType = CommandType.Text;
+			cmd.Parameters.Clear();
+			ArrayList list = new ArrayList();
+			while(dr.Read()){
+				list.Add(dr[0]);
+			}
+			dr.Close();
+			string[] dbNames = new string[list.Count];
+			int i=0;
+			// Each value read must be a string, or the cast in the foreach throws.
+			foreach(string tbl in list)
+			{
+				dbNames[i++] = tbl;
+			}
+			return dbNames;
+		}
+		public DBTable[] Tables(string databaseName){
+			ArrayList tbls =  new ArrayList();
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_tables";
+			SqlParameter param = new SqlParameter("@table_qualifier",databaseName);
+			cmd.Parameters.Add(param);
+			// The type list goes in quoted, the way sp_tables expects it.
+			param = new SqlParameter("@table_type","'TABLE'");
+			cmd.Parameters.Add(param);
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			try{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				while(dr.Read()){
+					// Column 2 of the sp_tables result is the table name.
+					tbls.Add(dr[2]);
+				}
+			}finally{
+				dr.Close();
+			}
+			DBTable[] arrRet = new DBTable[tbls.Count];
+			int i=0;
+			foreach(string tbl in tbls)
+			{
+				arrRet[i] = new DBTable();
+				arrRet[i].tableName = tbl;
+				i++;
+			}
+			return arrRet;
+		}
+
+		/// <summary>
+		/// Uses the database the connection currently points at, so an earlier ChangeDatabase
+		/// decides which database this reads.
+		/// </summary>
+		public DBTable[] Tables(){
+			return this.Tables(con.Database);
+		}
+		public DBTable[] Views(string databaseName)
+		{
+			ArrayList tbls =  new ArrayList();
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_tables";
+			SqlParameter param = new SqlParameter("@table_qualifier",databaseName);
+			cmd.Parameters.Add(param);
+			param = new SqlParameter("@table_type","'VIEW'");
+			cmd.Parameters.Add(param);
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			try{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				while(dr.Read()){
+					tbls.Add(dr[2]);
+				}
+			}finally{
+				dr.Close();
+			}
+			DBTable[] arrRet = new DBTable[tbls.Count];
+			int i=0;
+			foreach(string tbl in tbls)
+			{
+				arrRet[i] = new DBTable();
+				arrRet[i].tableName = tbl;
+				i++;
+			}
+			return arrRet;
+		}
+
+		/// <summary>
+		/// Returns a literal as source text, so an empty string comes back as two double-quote
+		/// characters rather than as an empty value.
+		/// </summary>
+		private string GetDefaultValue(string type){
+			if(type == "int" || type == "byte"||type =="bigint"|| type == "float" || type == "real"||type == "smallint")
+				return "0";
+			if(type == "bit")
+				return "false";
+			if(type == "nvarchar")
+				return "\"\"";
+			if (type == "datetime")
+				return "null";
+			return "\"\"";
+		}
+		public enumDataType GetDataType(string type){
+			switch(type){
+				case "bit":
+					return enumDataType.typeBool;
+				case "tinyint":
+					return enumDataType.typeByte;
+				case "int":
+				// Keeps identity columns as int; InnerReadColumnData marks them as identity
+				// separately.
+				case "int identity":
+					return enumDataType.typeInt;
+				case "bigint":
+					return enumDataType.typeLong;
+				case "smallint":
+					return enumDataType.typeShort;
+				case "image":
+					return enumDataType.typeImage;
+				case "float":
+					return enumDataType.typeDouble;
+				case "real":
+					return enumDataType.typeFloat;
+				case "money":
+				case "decimal":
+					return enumDataType.typeDecimal;
+				case "datetime":
+				case "smalldatetime":
+					return enumDataType.typeDate;
+				case "char":
+				case "nchar":
+				case "varchar":
+				case "nvarchar":
+				case "text":
+				case "ntext":
+					return enumDataType.typeString;
+				default:
+					return enumDataType.typeUnknown;
+			}
+
+		}
+		/// <summary>
+		/// Primary-key data is merged first and foreign-key data last, so a column that is both
+		/// ends up with isForeign true and isPrimary false.
+		/// </summary>
+		public DBField[] Columns(string tableName){
+			DBField[] allFields = InnerReadColumns(tableName, "");
+			DBField[] foreignFields= ForeignKeyColumns(tableName);
+			DBField[] primaryFields= PrimaryKeyColumns(tableName);
+			MergeFieldsData(allFields, primaryFields);
+			MergeFieldsData(allFields, foreignFields);
+			return allFields;
+		}
+
+		/// <summary>
+		/// Copies the key flags onto the matching fields by name. Fields with no match keep the
+		/// values InnerReadColumnData gave them.
+		/// </summary>
+		private void MergeFieldsData(DBField[] allFields, DBField[] specialFields){
+			foreach(DBField fld in allFields)
+			{
+				int index= this.FieldsIndexOfValue(specialFields, fld.name);
+				if(index != -1){
+					fld.isForeign = specialFields[index].isForeign;
+					fld.isPrimary = specialFields[index].isPrimary;
+					fld.foreignTable = specialFields[index].foreignTable;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Matching is by exact, case-sensitive name; only the first match counts.
+		/// </summary>
+		private int FieldsIndexOfValue(DBField[] fields, string fieldName){
+			int count = 0;
+			foreach(DBField fld in fields)
+			{
+				if(fld.name == fieldName)
+				{
+					return count;
+				}
+				count++;
+			}
+			return -1;
+		}
+		public DBField Column(string tableName, string columnName){
+			// Passing the column name means sp_columns returns at most that single column; if none
+			// comes back, the method returns null.
+			DBField[] allFields = this.InnerReadColumns(tableName,columnName);
+			DBField[] foreignFields= this.ForeignKeyColumns(tableName);
+			DBField[] primaryFields= this.PrimaryKeyColumns(tableName);
+			MergeFieldsData(allFields, primaryFields);
+			MergeFieldsData(allFields, foreignFields);
+			if(allFields.Length ==0)
+				return null;
+			return allFields[0];
+		}
+
+		private DBField[] InnerReadColumns(string tableName, string columnName){
+			ArrayList fields = new ArrayList();
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_columns";
+			SqlParameter param = new SqlParameter("@table_name",tableName);
+			cmd.Parameters.Add(param);
+			if(columnName != "")
+			{
+				param = new SqlParameter("@column_name",columnName);
+				cmd.Parameters.Add(param);
+			}
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			cmd.Parameters.Clear();
+			cmd.CommandType = CommandType.Text;
+			try{
+				cmd.Parameters.Clear();
+				cmd.CommandType = CommandType.Text;
+				while(dr.Read())
+				{
+					DBField fld = new DBField();
+					InnerReadColumnData(dr,fld);
+					fields.Add(fld);
+				}
+			}finally{
+				dr.Close();
+			}
+			DBField[] retArray = new DBField[fields.Count];
+			int i =0;
+			foreach(DBField fld in fields)
+			{
+				retArray[i] = fld;
+				i++;
+			}
+			return retArray;
+		}
+		/// <summary>
+		/// Reads sp_columns by position: 3 is the name, 5 the type name, 7 the length, 10 nullable
+		/// and 12 the default.
+		/// </summary>
+		private void InnerReadColumnData(SqlDataReader dr, DBField fld){
+			fld.name = dr.GetString(3);
+			fld.dataType = this.GetDataType(dr.GetString(5));
+			fld.length = dr.GetInt32(7);
+			// NULLABLE is a smallint, so GetInt16 is needed; a GetInt32 call would throw.
+			int nullable = dr.GetInt16(10);
+			if(nullable == 1){
+				fld.isNullable = true;
+			}else{
+				fld.isNullable = false;
+			}
+			if(dr.IsDBNull(12)){
+				fld.defaultValue = ("null");
+			}else{
+				fld.defaultValue = dr.GetString(12);
+			}
+			string typeString = dr[5].ToString();
+			// The type name reads like "int identity", which is how identity columns are found.
+			if(typeString.IndexOf("identity") != -1 )
+			{
+				fld.isIdentity = true;
+			}else{
+				fld.isIdentity = false;
+			}
+		}
+		public DBField[] PrimaryKeyColumns(string tableName){
+			ArrayList list = new ArrayList();
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_pkeys";
+			SqlParameter param = new SqlParameter("@table_name",tableName);
+			cmd.Parameters.Add(param);
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			cmd.Parameters.Clear();
+			cmd.CommandType = CommandType.Text;
+			// Column 3 of sp_pkeys is the key column name. The reader is closed before the loop
+			// below reopens the shared connection.
+			while(dr.Read()){
+				list.Add(dr.GetString(3));
+			}
+			dr.Close();
+			DBField[] retVal = new DBField[list.Count];
+			for (int i=0; i< list.Count; i++){
+				string columnName = (string)list[i];
+				// Reads the full column data for each key again, one extra sp_columns call per key
+				// column.
+				retVal[i] = this.InnerReadColumns(tableName,columnName)[0];
+				retVal[i].isForeign = false;
+				retVal[i].isPrimary = true;
+				retVal[i].foreignTable = "";
+			}
+			return retVal;
+		}
+		public ArrayList ForeignTables(string tableName){
+			ArrayList list = new ArrayList();
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_fkeys";
+			// Looks up tables that refer to this one: column 6 is the referring table and column 7
+			// its column.
+			SqlParameter param = new SqlParameter("@pktable_name",tableName);
+			cmd.Parameters.Add(param);
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			cmd.Parameters.Clear();
+			cmd.CommandType = CommandType.Text;
+			while(dr.Read()){
+				string[] strArray = new string[2];
+				strArray[0] = dr.GetString(6);
+				strArray[1] = dr.GetString(7);
+				list.Add(strArray);
+			}
+			dr.Close();
+			return list;
+		}
+		public DBField[] ForeignKeyColumns(string tableName){
+			ArrayList list = new ArrayList();
+			cmd.CommandType = CommandType.StoredProcedure;
+			cmd.CommandText = "sp_fkeys";
+			// Looks up this table's own foreign keys. The list alternates a column name and then
+			// the referenced table, so it always holds an even count.
+			SqlParameter param = new SqlParameter("@fktable_name",tableName);
+			cmd.Parameters.Add(param);
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			cmd.Parameters.Clear();
+			cmd.CommandType = CommandType.Text;
+			while(dr.Read()){
+				list.Add(dr["FKCOLUMN_NAME"].ToString());
+				list.Add(dr.GetString(2));
+			}
+			dr.Close();
+			DBField[] retVal = new DBField[list.Count/2];
+			for (int i=0; i< list.Count; i+=2){
+				string columnName = (string)list[i];
+				string foreignTable = (string)list[i+1];
+				// Each i/2 slot comes from the pair at i and i+1, e.g. list index 4 holds the
+				// third key's column and index 5 its table.
+				retVal[i/2] = this.InnerReadColumns(tableName,columnName)[0];
+				retVal[i/2].isForeign = true;
+				retVal[i/2].isPrimary = false;
+				retVal[i/2].foreignTable = foreignTable;
+			}
+			return retVal;
+		}
+
+		/// <summary>
+		/// Runs one sp_sproc_columns call for each procedure, after the name reader is closed.
+		/// </summary>
+		public DBProcedure[] Procedures(){
+			ArrayList name = this.GetProcedureNames();
+			DBProcedure[] retarr = new DBProcedure[name.Count];
+			for(int i=0; i< retarr.Length ; i++)
+			{
+				retarr[i]=new DBProcedure();
+				retarr[i].name = name[i].ToString();
+				retarr[i].parameters = ReadSPParameters(retarr[i].name);
+			}
+			return retarr;
+		}
+		private ArrayList GetProcedureNames(){
+			cmd.CommandText = "sp_stored_procedures";
+			cmd.CommandType = CommandType.StoredProcedure;
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			cmd.CommandType = CommandType.Text;
+			ArrayList names = new ArrayList();
+			while(dr.Read()){
+				string name = dr.GetString(2);
+				// sp_stored_procedures reports names with a ";number" suffix, which is cut off
+				// here, e.g. "GetUser;1" becomes "GetUser".
+				int semiColonPos = name.IndexOf(";");
+				if (semiColonPos != -1)
+				{
+					name = name.Substring(0,semiColonPos);
+				}
+				names.Add(name);
+			}
+			dr.Close();
+			return names;
+		}
+
+		private DBProcedureParameter[] ReadSPParameters(string name){
+			cmd.CommandText = "sp_sproc_columns";
+			cmd.CommandType = CommandType.StoredProcedure;
+			SqlParameter param = new SqlParameter("@procedure_name",name);
+			cmd.Parameters.Add(param);
+			con.Open();
+			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			cmd.CommandType = CommandType.Text;
+			cmd.Parameters.Clear();
+			ArrayList pair = new ArrayList();
+			while(dr.Read()){
+				pair.Add(ReadSPParameter(dr));
+			}
+			dr.Close();
+			DBProcedureParameter[] retarr = new DBProcedureParameter[pair.Count];
+			for (int i=0; i< retarr.Length ; i++)
+			{
+				retarr[i] = (DBProcedureParameter)pair[i];
+			}
+			return retarr;
+		}
+
+		private DBProcedureParameter ReadSPParameter(SqlDataReader dr){
+			DBProcedureParameter param = new DBProcedureParameter();
+			param.parameterName=(string)dr["COLUMN_NAME"];
+			param.dataType = GetDataType((string)dr["TYPE_NAME"]);
+			param.sqlType = GetSqlType((string)dr["TYPE_NAME"]);
+			// COLUMN_TYPE is converted by number to ParameterDirection; a value with no matching
+			// member, such as 0, still parses and gives an undefined enum value.
+			int ct =int.Parse(dr["COLUMN_TYPE"].ToString());
+			param.direction = (ParameterDirection) (Enum.Parse(typeof(ParameterDirection),ct.ToString()));
+			param.size = (int)dr["LENGTH"];
+			return param;
+		}
+
+		/// <summary>
+		/// Returns C# source text such as "SqlDbType.Int" and not the enum itself; types not
+		/// listed, including datetime, throw.
+		/// </summary>
+		private string GetSqlType(string p){
+			string ord ="SqlDbType.";
+			switch(p){
+				case "varchar":
+					return ord+"VarChar";
+				case "text":
+					return ord+"Text";
+				case "char":
+					return ord+"Char";
+				case "int":
+					return ord+"Int";
+				case "bit":
+					return ord+"Bit";
+				case "nvarchar":
+					return ord+"NVarChar";
+				case "bigint":
+					return ord+"BigInt";
+				case "ntext":
+					return ord+"NText";
+				case "image":
+					return ord+"Image";
+				default:
+					throw (new Exception("Data type is not supported yet.sp"));
+			}
+		}
+		public DBProcedure Procedure(string name){
+			DBProcedure proc = new DBProcedure();
+			proc.name = name;
+			proc.parameters = ReadSPParameters(name);
+			return proc;
+		}
+
+		public bool IsAvailable() 
+		{
+			// Because the query methods close the connection when they finish, this is true only
+			// while a RunReader reader is open or something else holds it open.
+			return (con.State != ConnectionState.Closed);
+		}
+
+		#endregion
+		#region Properties
+		public string RowIdentitySelectionCommand{
+			get{
+				return "SELECT @@IDENTITY";
+			}
+		}
+
+		public int RunInt(System.Collections.ArrayList sql){
+			throw new NotImplementedException();
+		}
+
+		public long RunLong(string sql){
+			throw new NotImplementedException("RunLong is not supported on SQL Server");
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,5 @@
+namespace DBML.Interface{
+	public interface IFieldCollection{
+		string GetSqlClause();
+	}
+}

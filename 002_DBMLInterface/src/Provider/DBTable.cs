@@ -1,0 +1,11 @@
+namespace DBML.Interface.Provider
+{
+	public class DBTable
+	{
+		public DBTable()
+		{}
+		
+		public string tableName;
+		public DBField[] fields;
+	}
+}

@@ -1,0 +1,102 @@
+using System;
+
+using DCRF.Common.Interface;
+using DCRF.Common.Attributes;
+using DCRF.Common.Connection;
+using DCRF.Common.Primitive;
+
+using BRAVEBEX.BaseBlocks.Common;
+
+namespace BRAVEBEX.BaseBlocks.Indicator.Impl
+{
+    [BlockId("MovingAverage")]
+    public class MovingAverage : IndicatorBase
+    {
+        Guid barList = Guid.Empty;
+        double[] priceHistory = null;
+        int currentIndex = -1;
+        double currentAverage = 0;
+
+        public MovingAverage(Guid id, IContainerBlockWeb parent) : base(id, parent)
+        {
+            
+        }
+
+        /// <summary>
+        /// Positional args are [0] maType, [1] period, [2] timeFrame and [3] applyTo. Unboxing
+        /// throws if a slot holds another type.
+        /// </summary>
+        private int maType
+        {
+            get
+            {
+                return (int)args[0];
+            }
+        }
+
+        private int period
+        {
+            get
+            {
+                return (int)args[1];
+            }
+        }
+
+        private int timeFrame
+        {
+            get
+            {
+                return (int)args[2];
+            }
+        }
+
+        private BarPriceType applyTo
+        {
+            get
+            {
+                return (BarPriceType)args[3];
+            }
+        }
+
+        public override void InitIndicator(object[] ar, string[] inst)
+        {
+            // The base call runs before period and timeFrame are read below.
+            base.InitIndicator(ar, inst);
+
+            object[] arg = new object[2] { PriceTypes.Bid, timeFrame };
+            // The average is fed from a Bid bar list at this timeFrame, for the same instruments.
+            barList = (Guid)Connectors["GetIndicatorReference"].ProcessRequest(CID.New("BarList"), arg, instruments);
+
+            // Ring buffer with one slot per period. A negative period throws here, and a period of
+            // zero makes ProcessTick index out of range.
+            priceHistory = new double[period];
+        }
+
+        [BlockService]
+        public override void ProcessTick(TickData tick)
+        {
+            // currentIndex wraps from period-1 back to 0, so each tick overwrites the oldest slot.
+            currentIndex++;
+
+            if (currentIndex >= period)
+                currentIndex = 0;
+
+            double value = (double)Connectors["GetIndicatorValue"].ProcessRequest(barList, 0, applyTo);
+            priceHistory[currentIndex] = value;
+
+            // Unfilled slots still hold 0, which pulls the early average low. With period 4 and
+            // one value of 1.2, the result is 0.3.
+            currentAverage = 0;
+            foreach (double price in priceHistory)
+                currentAverage += price;
+
+            currentAverage /= period;
+        }
+
+        [BlockService]
+        public override object GetIndicatorValue(params object[] valueKeys)
+        {
+            return currentAverage;
+        }
+    }
+}

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+
+using DCRF.Common.Attributes;
+using DCRF.Common.Interface;
+using DCRF.Common.Core;
+using DCRF.Common.Primitive;
+using DCRF.Common.Connection;
+
+using System.Threading;
+using System.Collections;
+
+using BRAVEBEX.BaseBlocks.Common;
+
+namespace BRAVEBEX.BaseBlocks.Tick
+{
+    /// <summary>
+    /// Each tick is raised on BeforeNewTick, NewTick and AfterNewTick in that order, and
+    /// TicksFinished once every source is exhausted.
+    /// </summary>
+    [BlockConnector("BeforeNewTick")]
+    [BlockConnector("NewTick")]
+    [BlockConnector("AfterNewTick")]
+    [BlockConnector("TicksFinished")]
+    [BlockId("TickManager")]
+    public class TickManager : BlockBase
+    {
+        public override void InitBlock()
+        {
+            innerWeb = new BlockWeb("TickM", blockWeb, this);
+        }
+
+        #region Private Variables
+
+        Dictionary<Guid, Boolean> sourceStatus = new Dictionary<Guid, Boolean>();
+        List<Guid> sourceList = new List<Guid>();
+
+        /// <summary>
+        /// -1 means no source has been read yet.
+        /// </summary>
+        Int32 activeIndex = -1;
+
+        Boolean running = false;
+        Boolean threadRunning = true;
+
+        Thread tickThread = null;
+
+        Int32 tickCount = 0;
+        DateTime threadStartTime = DateTime.MinValue;
+        DateTime threadEndTime = DateTime.MinValue;
+
+        #endregion
+
+        public TickManager(Guid id, IContainerBlockWeb parent) : base(id, parent) { }
+
+        #region Exec Mgmt
+
+        [BlockService]
+        public Guid AddSource(CID blockId)
+        {
+            Guid sourceId = innerWeb.AddBlock(blockId);
+            sourceList.Add(sourceId);
+            sourceStatus.Add(sourceId, true);
+
+            return sourceId;
+        }
+
+        [BlockService]
+        public void DeleteSource(Guid id)
+        {
+            innerWeb.DeleteBlock(id);
+
+            // Keeps the active source current when the list shifts; if the active source itself
+            // was removed the index now names the one after it.
+            if (activeIndex != -1)
+            {
+                Guid activeSource = sourceList[activeIndex];
+                sourceList.Remove(id);
+                sourceStatus.Remove(id);
+
+                if (sourceList.Contains(activeSource)) //if it got deleted, activateIndex now points to next source, which is what we want
+                {
+                    activeIndex = sourceList.IndexOf(activeSource); //reseting activeIndex to point to next source in line
+                }
+            }
+            else
+            {
+                sourceList.Remove(id);
+                sourceStatus.Remove(id);
+            }
+        }
+
+        /// <summary>
+        /// Round robin: moves one step and skips inactive sources; returns Guid.Empty after a full
+        /// lap finds none.
+        /// </summary>
+        private Guid moveToNextActiveSource()
+        {
+            if (!refreshStatus())
+                return Guid.Empty;
+
+            Int32 oldIndex = activeIndex;
+            activeIndex++;
+            if (activeIndex == sourceList.Count) activeIndex = 0;
+
+            Guid targetId = sourceList[activeIndex];
+
+            while (!sourceStatus[targetId])
+            {
+                if (oldIndex == activeIndex)
+                    return Guid.Empty;
+
+                activeIndex++;
+                if (activeIndex == sourceList.Count) activeIndex = 0;
+
+                targetId = sourceList[activeIndex];
+            }
+
+            return targetId;
+        }
+
+        private void tickProcessor()
+        {
+            while (threadRunning)
+            {
+                while (!running)
+                {
+                    if (!threadRunning)
+                        return;
+
+                    Thread.Sleep(100);
+                }
+
+                // Sources take turns, one tick each; with no active source left the thread ends.
+                Guid id = moveToNextActiveSource();
+                if (id == Guid.Empty)
+                {
+                    threadRunning = false;
+                    continue;
+                }
+
+                Object tick = innerWeb[id].ProcessRequest("GetNextTick");
+
+                tickCount++;
+
+                // A source that gives no tick hands over to the next; no tick is raised if all run
+                // dry.
+                while (tick == null)
+                {
+                    id = moveToNextActiveSource();
+                    if (id == Guid.Empty)
+                    {
+                        threadRunning = false;
+                        break;
+                    }
+
+                    tick = innerWeb[id].ProcessRequest("GetNextTick");
+
+                }
+
+                if (tick != null)
+                {
+                    Connectors["BeforeNewTick"].Raise(tick);
+                    Connectors["NewTick"].Raise(tick);
+                    Connectors["AfterNewTick"].Raise(tick);
+                }
+            }
+
+            Connectors["TicksFinished"].Raise(this.Id);
+
+            threadEndTime = DateTime.Now;
+        }
+
+        /// <summary>
+        /// Only sources still active are asked again, so an inactive source stays inactive until
+        /// Reset clears the status.
+        /// </summary>
+        private Boolean refreshStatus()
+        {
+            Boolean result = false;
+
+            for (int i = 0; i < sourceList.Count; i++)
+            {
+                Guid targetId = sourceList[i];
+                if (!sourceStatus.ContainsKey(targetId))
+                    sourceStatus.Add(targetId, true);
+
+                if (sourceStatus[targetId])
+                {
+                    Boolean newStatus = (Boolean)innerWeb[targetId].ProcessRequest("IsActive");
+                    sourceStatus[targetId] = newStatus;
+                    if (newStatus)
+                        result = true;
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Start the tick manager thread
+        /// </summary>
+        [BlockService]
+        public void Start()
+        {
+            running = true;
+
+            threadStartTime = DateTime.Now;
+        }
+
+        /// <summary>
+        /// Stops the tick manager thread
+        /// </summary>
+        [BlockService]
+        public void Stop()
+        {
+            running = false;
+        }
+
+        /// <summary>
+        /// Resets all sources and the current manager status
+        /// </summary>
+        [BlockService]
+        public void Reset()
+        {
+            // Reset must run before Start, since it alone creates and starts the thread; Start
+            // only lets it run.
+            foreach (Guid id in innerWeb.BlockHandles)
+            {
+                innerWeb[id].ProcessRequest("Reset");
+            }
+
+            sourceStatus.Clear();
+            running = false;
+
+            tickCount = 0;
+            threadStartTime = DateTime.MinValue;
+
+            //make sure we will be creating a new entity
+            if (tickThread != null)
+            {
+                threadRunning = false;
+                // Gives the old thread 100 ms to leave its loop before aborting it.
+                Thread.Sleep(100); // see if thread goes away
+                if (tickThread.ThreadState != ThreadState.Stopped)
+                {
+                    tickThread.Abort();    // kills it
+                }
+            }
+            tickThread = null;
+
+            tickThread = new Thread(new ThreadStart(tickProcessor));
+            tickThread.Name = "TickManagerThread";
+            
+            threadRunning = true;
+
+            tickThread.Start();
+        }
+
+        /// <summary>
+        /// Gets the current execution stats for this tick manager
+        /// </summary>
+        [BlockService]
+        public Hashtable GetStats(StatLevel level)
+        {
+            Hashtable result = new Hashtable();
+            if (level == StatLevel.Critical)
+            {
+                result.Add("Status", tickThread == null ? "Not Started" : tickThread.ThreadState.ToString());
+                result.Add("Source Count", sourceList.Count);
+                result.Add("Tick Count", tickCount);
+
+                // A finished run reports its fixed span; otherwise time is measured from start to
+                // now.
+                if (tickThread != null && tickThread.ThreadState == ThreadState.Stopped)
+                {
+                    result.Add("Run Time (s)", (threadEndTime - threadStartTime).TotalSeconds);
+                }
+                else
+                {
+                    result.Add("Running Time (s)", (DateTime.Now - threadStartTime).TotalSeconds);
+                }
+            }
+            return result;
+        }
+
+        #endregion
+    }
+}
