@@ -82,16 +82,16 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                 String[] files = Directory.GetFiles(path, "*.qscmd");
                 foreach (String fileFull in files)
                 {
-                    // Directory.GetFiles returns full paths, so this prefix test is against the
-                    // full path.
-                    if (!fileFull.StartsWith("done."))
+                    // Directory.GetFiles returns full paths, so the prefix is tested on the file
+                    // name.
+                    if (!Path.GetFileName(fileFull).StartsWith("done."))
                     {
                         continue;
                     }
                     File.Delete(fileFull);
 
                     // Drops the five-character "done." prefix.
-                    String file = fileFull.Substring(5);
+                    String file = Path.GetFileName(fileFull).Substring(5);
 
                     int firstIndex = file.IndexOf(".");
                     String action = file.Substring(0, firstIndex);
@@ -100,16 +100,16 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                     {
                         //Format: AC.mode.parameter.value
 
-                        int secondIndex = file.IndexOf(".", firstIndex);
-                        int thirdIndex = file.IndexOf(".", secondIndex);
+                        int secondIndex = file.IndexOf(".", firstIndex + 1);
+                        int thirdIndex = file.IndexOf(".", secondIndex + 1);
 
-                        String mode = file.Substring(secondIndex + 1, thirdIndex - secondIndex - 1);
+                        String mode = file.Substring(firstIndex + 1, thirdIndex - firstIndex - 1);
 
                         String value = file.Substring(thirdIndex + 1);
                         value = value.Replace(".qscmd", "");
 
-                        // Keyed by the mode text between the second and third separators;
-                        // GetAccountInfo waits on this cache.
+                        // Keyed by "mode.parameter", the text between the first and third
+                        // separators; GetAccountInfo waits on this cache.
                         accountInfoCache[mode] = value;
                     }
                     else
@@ -120,7 +120,7 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                         // with no pending entry throws here.
                         UpdateItem info = pendingUpdates[action];
 
-                        String result = file.Substring(firstIndex + action.Length + 1);
+                        String result = file.Substring(firstIndex + 1);
                         result = result.Replace(".qscmd", "");
 
                         switch (info.Type)
