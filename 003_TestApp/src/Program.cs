@@ -1,3 +1,4 @@
+using System;
 using DCRF.BaseComponents;
 using DCRF.Common.Core;
 using DCRF.Common.Interface;
@@ -21,6 +22,7 @@ namespace TestApp
 
          // The result is cast straight to int, so a non-int return throws at runtime.
          var retVal = (int)dummyBlock.ProcessRequest("DummyService1", 10);
+         Console.WriteLine("DummyService1(10) = {0}", retVal);
       }
    }
 }

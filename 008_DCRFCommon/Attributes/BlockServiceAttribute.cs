@@ -1,25 +1,33 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using DCRF.Interface.Core;
+using DCRF.Common.Interface;
+using DCRF.Common.Attributes;
 using System.Collections;
 
-namespace DCRF.Interface.Helper
+namespace DCRF.Common.Attributes
 {
-    [AttributeUsage(AttributeTargets.Method, Inherited = false, AllowMultiple = false)]
-    public sealed class ComponentServiceAttribute : Attribute
+    /// <summary>
+    /// Marks a method that ProcessRequest may call by name; an override inherits the mark.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = true, AllowMultiple = false)]
+    public sealed class BlockServiceAttribute : Attribute
     {
-        public ComponentServiceAttribute()
+        public BlockServiceAttribute()
         {
         }
     }
+}
+
+namespace DCRF.Common.Support
+{
     public class ComponentHelper
     {
         /// <summary>
         /// 处理service请求.
         /// 首先根据instance和 serviceName定位到service.
         /// </summary>
-        public static object ProcessRequest(IComponent instance, string serviceName, params object[] args)
+        public static object ProcessRequest(IBlock instance, string serviceName, params object[] args)
         {
             MethodInfo method = FindServiceMethod(instance, serviceName, args);
             if (method == null)
@@ -38,13 +46,13 @@ namespace DCRF.Interface.Helper
             serviceCache.Clear();
         }
 
-        private static MethodInfo FindServiceMethod(IComponent instance,
+        private static MethodInfo FindServiceMethod(IBlock instance,
             string serviceName, object[] args)
         {
-            string key = instance.ComponentInfo.ComponentHandle.ToString() + "|" + serviceName + "|";
+            string key = instance.GetType().ToString() + "|" + serviceName + "|";
             foreach (object o in args)
             {
-                key += o.GetType().ToString();
+                key += o == null ? "null" : o.GetType().ToString();
                 key += "|";
             }
             if (serviceCache[key] != null)
@@ -58,9 +66,9 @@ namespace DCRF.Interface.Helper
             foreach (MethodInfo method in methods)
             {
                 MethodInfo m = method;
-                if (m.Name == serviceName)
+                if (m.Name == serviceName && Attribute.IsDefined(m, typeof(BlockServiceAttribute), true))
                 {
-                    if (m.GetParameters().Length == args.Length)
+                    if (m.GetParameters().Length == args.Length || TakesParams(m, args.Length))
                     {
                         filteredMethods.Add(m);
                     }
@@ -78,14 +86,16 @@ namespace DCRF.Interface.Helper
                     int match = 0;
                     foreach(ParameterInfo p in ps)
                     {
-                        Type srcType = args[idx++].GetType();
+                        if (idx == args.Length)
+                            break;
+                        object arg = args[idx++];
                         Type dstType = p.ParameterType;
-                        if(dstType.IsAssignableFrom(srcType))
+                        if(arg == null || dstType.IsAssignableFrom(arg.GetType()))
                         {
                             match++;
                         }
                     }
-                    if(match == args.Length)
+                    if(match == Math.Min(ps.Length, args.Length))
                     {
                         matched = m;
                         break;
@@ -102,7 +112,17 @@ namespace DCRF.Interface.Helper
             return null;
         }
 
-        public static string []ExtractComponentServices(IComponent comp)
+        /// <summary>
+        /// A params method takes one argument less than it declares, or any number more.
+        /// </summary>
+        private static bool TakesParams(MethodInfo m, int argCount)
+        {
+            ParameterInfo[] ps = m.GetParameters();
+            return ps.Length > 0 && argCount >= ps.Length - 1
+                && Attribute.IsDefined(ps[ps.Length - 1], typeof(ParamArrayAttribute));
+        }
+
+        public static string []ExtractComponentServices(IBlock comp)
         {
             MethodInfo[] methods = comp.GetType().GetMethods();
             List<string> names = new List<string>();
@@ -111,7 +131,7 @@ namespace DCRF.Interface.Helper
                 object[] ats = methods[i].GetCustomAttributes(true);
                 foreach (object attr in ats)
                 {
-                    if (attr is ComponentServiceAttribute)
+                    if (attr is BlockServiceAttribute)
                     {
                         names.Add(methods[i].Name);
                         break;
@@ -121,6 +141,6 @@ namespace DCRF.Interface.Helper
             return names.ToArray();
         }
 
-        private static Hashtable serviceCache = new Hashtable();
+        private static Hashtable serviceCache = Hashtable.Synchronized(new Hashtable());
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime;
 
-namespace DCRF.Interface.Primitive
+namespace DCRF.Common.Primitive
 {
     [Serializable]
     public class CID
@@ -84,6 +84,14 @@ namespace DCRF.Interface.Primitive
 
         public CID()
         {
+        }
+
+        /// <summary>
+        /// The CID of a block id at version 1.0, product "General", as a broker finds blocks.
+        /// </summary>
+        public static CID New(string id)
+        {
+            return new CID(id, new ComponentVersion(1, 0));
         }
 
         public CID(string id, ComponentVersion version, string product)

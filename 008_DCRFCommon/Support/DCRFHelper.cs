@@ -1,10 +1,10 @@
 using System;
 
 using System.Collections;
-using DCRF.Interface.Core;
+using DCRF.Common.Interface;
 
 
-namespace DCRF.Interface.Helper
+namespace DCRF.Common.Support
 {
     public class DCRFHelper
     {
@@ -106,16 +106,16 @@ namespace DCRF.Interface.Helper
         /// The runtime handle is stored on the CID instance itself, so lookups by that same object
         /// skip the site's table.
         /// </summary>
-        public void SetComponentRuntimeHandle(DCRF.Interface.Primitive.CID cid, IComponent comp)
+        public void SetComponentRuntimeHandle(DCRF.Common.Primitive.CID cid, IBlock comp)
         {
             cid.RuntimeHandle = comp;
         }
 
-        public IComponent GetComponentByRuntimeHandle(DCRF.Interface.Primitive.CID cid)
+        public IBlock GetComponentByRuntimeHandle(DCRF.Common.Primitive.CID cid)
         {
             if (cid.RuntimeHandle == null)
                 return null;
-            return cid.RuntimeHandle as IComponent;
+            return cid.RuntimeHandle as IBlock;
 
         }
 
