@@ -7,6 +7,6 @@ namespace DBML.Interface{
 		IDataRow SearchRow(string tableName, IFieldCollection condition);
 		void DeleteRow(string tableName, IFieldCollection pk);
 		IRowCollection SearchRows(string tableName, string criteria);
-		IRowCollection SearchRows(string tableName, SelectCriteria criteria);
+		IRowCollection SearchRows(string tableName, object criteria);
 	}
 }

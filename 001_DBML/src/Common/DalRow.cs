@@ -25,7 +25,7 @@ namespace DBML.Common
 				return innerPKCollection;
 			}
 		}
-		protected string identityFieldName;
+		protected string identityFieldName = "";
 
 		protected DalField[] fields;
 

@@ -46,25 +46,27 @@ namespace DBML.Common.Criteria
         public override string GetSQLCriteria()
         {
             string sqlClause = "";
+            // SQLite compares the text a row stores, which DalField.AsString writes in this form
+            string fmt = DBML.DBCore.ProviderType == DBML.ProviderType.SQLite ? "yyyy-MM-dd HH:mm:ss" : "yyyy/M/d";
             switch (this.mode)
             {
                 case DateTimeCriteriaMode.None:
                     sqlClause = "";
                     break;
                 case DateTimeCriteriaMode.Between:
-                    sqlClause = string.Format("{0} BETWEEN '{1}' AND '{2}'", this.fieldName, this.value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture), this.value2.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
+                    sqlClause = string.Format("{0} BETWEEN '{1}' AND '{2}'", this.fieldName, this.value1.ToString(fmt, CultureInfo.InvariantCulture), this.value2.ToString(fmt, CultureInfo.InvariantCulture));
                     break;
                 case DateTimeCriteriaMode.NotThis:
-                    sqlClause = string.Format("{0} != '{1}'", this.fieldName, this.value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
+                    sqlClause = string.Format("{0} != '{1}'", this.fieldName, this.value1.ToString(fmt, CultureInfo.InvariantCulture));
                     break;
                 case DateTimeCriteriaMode.OnlyThis:
-                    sqlClause = string.Format("{0} = '{1}'", this.fieldName, this.value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
+                    sqlClause = string.Format("{0} = '{1}'", this.fieldName, this.value1.ToString(fmt, CultureInfo.InvariantCulture));
                     break;
                 case DateTimeCriteriaMode.ThisOrGreater:
-                    sqlClause = string.Format("{0} >= '{1}'", this.fieldName, this.value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
+                    sqlClause = string.Format("{0} >= '{1}'", this.fieldName, this.value1.ToString(fmt, CultureInfo.InvariantCulture));
                     break;
                 case DateTimeCriteriaMode.ThisOrLess:
-                    sqlClause = string.Format("{0} <= '{1}'", this.fieldName, this.value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
+                    sqlClause = string.Format("{0} <= '{1}'", this.fieldName, this.value1.ToString(fmt, CultureInfo.InvariantCulture));
                     break;
                 case DateTimeCriteriaMode.Null:
                     sqlClause = string.Format("{0} IS NULL", this.fieldName);

@@ -62,6 +62,7 @@ namespace DBML.Common.Dynamic
             {
                 DefineField(i, table.Columns[i].ColumnName, DataRowHelper.GetInstance().NativeTypeToFieldType(table.Columns[i].DataType), table.Columns[i].DefaultValue, !table.Columns[i].AllowDBNull);
             }
+            InitFromRow(dr);
         }
 
         #endregion
@@ -76,7 +77,7 @@ namespace DBML.Common.Dynamic
         /// </summary>
         public DynamicRowCollection GetRelatedRows(string targetTable, string internalKey, string targetKey)
         {
-            object key = this[internalKey];
+            object key = this[internalKey].fValue;
             if (key == null)
             {
                 return GetRows(targetTable, targetKey + " IS NULL", new DynamicRowCollection(targetTable)) as DynamicRowCollection;
@@ -84,7 +85,7 @@ namespace DBML.Common.Dynamic
 
             if (GetFieldType(internalKey).Equals(typeof(string)))
             {
-                return GetRows(targetTable, targetKey + "=N'" + key.ToString().Replace("'", "''") + "'", new DynamicRowCollection(targetTable)) as DynamicRowCollection;
+                return GetRows(targetTable, targetKey + "=" + (DBCore.ProviderType == ProviderType.SqlServer ? "N" : "") + "'" + key.ToString().Replace("'", "''") + "'", new DynamicRowCollection(targetTable)) as DynamicRowCollection;
             }
             else
             {

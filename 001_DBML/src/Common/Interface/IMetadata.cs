@@ -12,12 +12,12 @@ namespace DBML.Common.Interface
 		/// returns a new row that is a composite row, i.e. acts on table information that doesnt exist
 		/// as a single row  table.
 		/// </summary>
-		IDataObject CreateRow(string tableName);
+		IValueObject CreateRow(string tableName);
 
 		/// <summary>
 		/// The primary-key values in pkCondition select a single row of the named table.
 		/// </summary>
-		IDataObject GetRow(string tableName, DBML.Interface.IFieldCollection pkCondition);
+		IValueObject GetRow(string tableName, DBML.Interface.IFieldCollection pkCondition);
 		DBML.Interface.IRowCollection GetRows(string tableName, DBML.Common.Criteria.SelectCriteria criteria);
 		/// <summary>
 		/// The criteria string is passed through as raw SQL, so it must already be a valid
