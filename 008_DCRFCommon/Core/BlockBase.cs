@@ -45,6 +45,11 @@ namespace DCRF.Common.Core
             get { return blockWeb; }
         }
 
+        internal IContainerBlockWeb InnerWeb
+        {
+            get { return innerWeb; }
+        }
+
         /// <summary>
         /// Runs once the web has added the block.
         /// </summary>

@@ -9,8 +9,8 @@ namespace DCRF.Common.Core
 {
     /// <summary>
     /// Holds the blocks its broker makes and connectors of its own. A web inside a block shares
-    /// its parent's broker, and finds blocks through its parents (which hold the container block)
-    /// and the webs connected to it.
+    /// its parent's broker, and finds blocks through its parents (which hold the container block),
+    /// the webs connected to it and the inner webs of its blocks.
     /// </summary>
     public class BlockWeb : IContainerBlockWeb
     {
@@ -118,6 +118,14 @@ namespace DCRF.Common.Core
             lock (connectedWebs)
             {
                 others.AddRange(connectedWebs.Values);
+            }
+            lock (blocks)
+            {
+                foreach (BlockBase block in blocks)
+                {
+                    if (block.InnerWeb != null)
+                        others.Add((BlockWeb)block.InnerWeb);
+                }
             }
             foreach (BlockWeb web in others)
             {

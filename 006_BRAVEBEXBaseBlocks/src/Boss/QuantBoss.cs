@@ -151,7 +151,7 @@ namespace BRAVEBEX.BaseBlocks.Boss
         {
             Dictionary<Guid, Hashtable> stats = new Dictionary<Guid,Hashtable>();
 
-            Hashtable elementStat = (Hashtable)innerWeb[elementId].ProcessRequest("GetStats");
+            Hashtable elementStat = (Hashtable)innerWeb[elementId].ProcessRequest("GetStats", level);
             stats.Add(elementId, elementStat);
 
             return stats;

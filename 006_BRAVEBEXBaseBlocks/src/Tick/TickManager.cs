@@ -141,11 +141,9 @@ namespace BRAVEBEX.BaseBlocks.Tick
 
                 Object tick = innerWeb[id].ProcessRequest("GetNextTick");
 
-                tickCount++;
-
-                // A source that gives no tick hands over to the next; no tick is raised if all run
-                // dry.
-                while (tick == null)
+                // A source that gives no tick hands over to the next, until Reset ends the thread;
+                // no tick is raised if all run dry.
+                while (tick == null && threadRunning)
                 {
                     id = moveToNextActiveSource();
                     if (id == Guid.Empty)
@@ -160,6 +158,7 @@ namespace BRAVEBEX.BaseBlocks.Tick
 
                 if (tick != null)
                 {
+                    tickCount++;
                     Connectors["BeforeNewTick"].Raise(tick);
                     Connectors["NewTick"].Raise(tick);
                     Connectors["AfterNewTick"].Raise(tick);
@@ -225,6 +224,21 @@ namespace BRAVEBEX.BaseBlocks.Tick
         {
             // Reset must run before Start, since it alone creates and starts the thread; Start
             // only lets it run.
+            //make sure we will be creating a new entity
+            if (tickThread != null)
+            {
+                threadRunning = false;
+                // Gives the old thread 100 ms to leave its loop before aborting it, and waits for it
+                // to end before the sources and the state it uses are reset.
+                Thread.Sleep(100); // see if thread goes away
+                if (tickThread.ThreadState != ThreadState.Stopped)
+                {
+                    tickThread.Abort();    // kills it
+                    tickThread.Join();
+                }
+            }
+            tickThread = null;
+
             foreach (Guid id in innerWeb.BlockHandles)
             {
                 innerWeb[id].ProcessRequest("Reset");
@@ -235,19 +249,6 @@ namespace BRAVEBEX.BaseBlocks.Tick
 
             tickCount = 0;
             threadStartTime = DateTime.MinValue;
-
-            //make sure we will be creating a new entity
-            if (tickThread != null)
-            {
-                threadRunning = false;
-                // Gives the old thread 100 ms to leave its loop before aborting it.
-                Thread.Sleep(100); // see if thread goes away
-                if (tickThread.ThreadState != ThreadState.Stopped)
-                {
-                    tickThread.Abort();    // kills it
-                }
-            }
-            tickThread = null;
 
             tickThread = new Thread(new ThreadStart(tickProcessor));
             tickThread.Name = "TickManagerThread";

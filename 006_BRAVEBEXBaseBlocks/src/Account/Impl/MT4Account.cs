@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 using DCRF.Common.Attributes;
 using DCRF.Common.Interface;
@@ -23,7 +24,8 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
     {
         private Boolean isStopped = false;
         private Dictionary<String, UpdateItem> pendingUpdates = new Dictionary<string, UpdateItem>();
-        private Dictionary<String, String> accountInfoCache = new Dictionary<string, string>();
+        // Filled by the watcher thread while GetAccountInfo reads it.
+        private ConcurrentDictionary<String, String> accountInfoCache = new ConcurrentDictionary<string, string>();
 
         private String commandFilesPathCache = null;
         private String resultFilesPathCache = null;

@@ -26,13 +26,7 @@ namespace BRAVEBEX.BaseBlocks.Position.Impl
         {
             // Each rule entry is cast to Guid in the loop, so any other type throws.
             List<object> rules = Connectors["Rules"].ValueArray;
-            string pointStr = (string)Connectors["GetAccountInfo"].ProcessRequest(AccountInfoMode.Point, tick.Instrument);
-
-            // Point comes back as a string and is parsed with the current culture. A StopLevel of
-            // 30 with a point of 0.0001 gives an offset of 0.003.
-            double point = double.Parse(pointStr);
             int stopLevel = (int)Connectors["StopLevel"].Value;
-            double trailingOffset = stopLevel*point;
 
             foreach (Guid ruleId in rules)
             {
@@ -41,6 +35,13 @@ namespace BRAVEBEX.BaseBlocks.Position.Impl
                 foreach (Guid positionId in openOrders)
                 {
                     PositionData position = (PositionData)Connectors["GetOpenPosition"].ProcessRequest(positionId);
+                    // The point is asked of the account that holds the position.
+                    string pointStr = (string)Connectors["GetAccountInfo"].ProcessRequest(position.OwnerAccount, AccountInfoMode.Point, tick.Instrument);
+
+                    // Point comes back as a string and is parsed with the current culture. A StopLevel of
+                    // 30 with a point of 0.0001 gives an offset of 0.003.
+                    double point = double.Parse(pointStr);
+                    double trailingOffset = stopLevel*point;
                     if (position.Type == OrderType.MarketLong)
                     {
                         // Long stops trail the bid: a bid of 1.2500 gives 1.2470. The stop moves

@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using BRAVEBEX.BaseBlocks.Account;
+using BRAVEBEX.BaseBlocks.Boss;
+using BRAVEBEX.BaseBlocks.Canvas;
+using BRAVEBEX.BaseBlocks.Common;
+using BRAVEBEX.BaseBlocks.Indicator;
+using BRAVEBEX.BaseBlocks.Indicator.Impl;
+using BRAVEBEX.BaseBlocks.Position;
+using BRAVEBEX.BaseBlocks.Rule;
+using BRAVEBEX.BaseBlocks.Tick;
+using BRAVEBEX.BaseBlocks.Visualizer;
+using DCRF.Common.Core;
+using DCRF.Common.Interface;
+using DCRF.Common.Kernel.Core;
+using DCRF.Common.Primitive;
+using Xunit;
+
+namespace Tests.Visual
+{
+    [Collection("Visual")]
+    public class CanvasTests : IDisposable
+    {
+        private Form form = new Form();
+
+        public CanvasTests()
+        {
+            // The handle is made on this thread, so the canvas' Invoke runs here.
+            IntPtr handle = form.Handle;
+        }
+
+        public void Dispose()
+        {
+            form.Dispose();
+        }
+
+        private static IBlockWeb innerOf(IBlockWeb web, Guid block)
+        {
+            return web[block].ProcessRequest("ProcessMetaService", BlockMetaServiceType.Type, null, null) as IBlockWeb;
+        }
+
+        [Fact]
+        public void CanvasPutsItsListBoxInTheContainer()
+        {
+            RuntimeBlockBroker broker = new RuntimeBlockBroker();
+            broker.AddBlock<TextListCanvas>();
+            IBlockWeb web = new BlockWeb("top", broker);
+            Guid canvas = web.AddBlock(CID.New("TextListCanvas"));
+
+            web[canvas]["ContainerWinControl"].AttachValue(form);
+
+            ListBox list = Assert.IsType<ListBox>(Assert.Single(form.Controls.Cast<Control>()));
+            Assert.Equal(DockStyle.Fill, list.Dock);
+        }
+
+        [Fact]
+        public void BoundVisualizerWritesALinePerTickWithTheIndicatorValue()
+        {
+            RuntimeBlockBroker broker = new RuntimeBlockBroker();
+            broker.AddBlock<QuantBoss>();
+            broker.AddBlock<TickManager>();
+            broker.AddBlock<IndicatorManager>();
+            broker.AddBlock<RuleManager>();
+            broker.AddBlock<PositionManager>();
+            broker.AddBlock<BRAVEBEX.BaseBlocks.PositionDB.PositionDB>();
+            broker.AddBlock<AccountManager>();
+            broker.AddBlock<GeneralManager>();
+            broker.AddBlock<MovingAverage>();
+            broker.AddBlock<BarList>();
+            broker.AddBlock<Price>();
+            broker.AddBlock<TextListCanvas>();
+            broker.AddBlock<NumberVisualizer>();
+            IBlockWeb top = new BlockWeb("top", broker);
+            Guid boss = top.AddBlock(CID.New("QuantBoss"));
+            IBlockWeb bossWeb = innerOf(top, boss);
+            Guid tickManager = (Guid)top[boss].ProcessRequest("GetTickServerId");
+            Guid indicatorManager = (Guid)top[boss].ProcessRequest("GetIndicatorManagerId");
+            Guid ma = (Guid)bossWeb[indicatorManager].ProcessRequest("GetIndicatorReference", CID.New("MovingAverage"),
+                new object[] { 0, 1, 0, BarPriceType.Close }, new[] { "EURUSD" });
+
+            IBlockWeb visualizers = null, canvases = null;
+            foreach (Guid id in bossWeb.BlockHandles)
+            {
+                IBlockWeb web = innerOf(bossWeb, id);
+                if (web != null && web.Id == "VisualizerManagerWeb") visualizers = web;
+                if (web != null && web.Id == "CanvasManagerWeb") canvases = web;
+            }
+            Guid canvas = canvases.AddBlock(CID.New("TextListCanvas"));
+            canvases[canvas]["ContainerWinControl"].AttachValue(form);
+            Guid visualizer = visualizers.AddBlock(CID.New("NumberVisualizer"));
+            visualizers[visualizer]["TargetCanvas"].AttachValue(canvas);
+            visualizers[visualizer]["DataSource"].AttachEndPoint(ma, "GetIndicatorValue");
+            visualizers[visualizer].ProcessRequest("BindToSourceNotifier", tickManager, "AfterNewTick");
+
+            foreach (double bid in new[] { 1.25, 1.5 })
+            {
+                TickData tick = new TickData("EURUSD", bid, bid + 0.0002, (long)(bid * 100));
+                bossWeb[tickManager]["NewTick"].Raise(tick);
+                bossWeb[tickManager]["AfterNewTick"].Raise(tick);
+            }
+
+            ListBox list = (ListBox)form.Controls[0];
+            Assert.Equal(new object[] { 1.25.ToString(), 1.5.ToString() }, list.Items.Cast<object>());
+        }
+    }
+}
