@@ -9,8 +9,8 @@ namespace DCRF.Common.Core
 {
     /// <summary>
     /// Holds the blocks its broker makes and connectors of its own. A web inside a block shares
-    /// its parent's broker, and finds blocks through its parents (which hold the container block),
-    /// the webs connected to it and the inner webs of its blocks.
+    /// its parent's broker, and finds blocks in the inner webs of its blocks, its parents (which
+    /// hold the container block) and the webs connected to it.
     /// </summary>
     public class BlockWeb : IContainerBlockWeb
     {
@@ -67,7 +67,7 @@ namespace DCRF.Common.Core
 
         public IBlock this[Guid blockId]
         {
-            get { return find(blockId, new List<BlockWeb>()); }
+            get { return find(blockId, new List<BlockWeb>(), true); }
         }
 
         public Connector this[string key]
@@ -97,19 +97,32 @@ namespace DCRF.Common.Core
             }
         }
 
-        private IBlock find(Guid blockId, List<BlockWeb> seen)
+        /// <summary>
+        /// Its own blocks, then the inner webs of its blocks (downwards), then its parents and the
+        /// webs connected to it, which are not searched downwards: sibling webs stay apart.
+        /// </summary>
+        private IBlock find(Guid blockId, List<BlockWeb> seen, bool down)
         {
             if (seen.Contains(this))
                 return null;
             seen.Add(this);
 
+            List<BlockWeb> inner = new List<BlockWeb>();
             lock (blocks)
             {
                 foreach (BlockBase block in blocks)
                 {
                     if (block.Id == blockId)
                         return block;
+                    if (down && block.InnerWeb != null)
+                        inner.Add((BlockWeb)block.InnerWeb);
                 }
+            }
+            foreach (BlockWeb web in inner)
+            {
+                IBlock found = web.find(blockId, seen, true);
+                if (found != null)
+                    return found;
             }
 
             List<BlockWeb> others = new List<BlockWeb>();
@@ -119,17 +132,9 @@ namespace DCRF.Common.Core
             {
                 others.AddRange(connectedWebs.Values);
             }
-            lock (blocks)
-            {
-                foreach (BlockBase block in blocks)
-                {
-                    if (block.InnerWeb != null)
-                        others.Add((BlockWeb)block.InnerWeb);
-                }
-            }
             foreach (BlockWeb web in others)
             {
-                IBlock found = web.find(blockId, seen);
+                IBlock found = web.find(blockId, seen, false);
                 if (found != null)
                     return found;
             }

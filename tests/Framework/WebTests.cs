@@ -37,7 +37,7 @@ namespace Tests.Framework
         }
 
         [Fact]
-        public void MetaServiceAnswersTheInnerWebWhichSharesTheBrokerAndReachesOut()
+        public void MetaServiceAnswersTheInnerWebWhichSharesTheBrokerAndIsReachedBothWays()
         {
             Guid top = web.AddBlock(CID.New("Probe"));
             Guid holder = web.AddBlock(CID.New("Holder"));
@@ -46,7 +46,7 @@ namespace Tests.Framework
 
             Guid probe = innerWeb.AddBlock(CID.New("Probe"));
             Assert.Equal(new[] { probe }, innerWeb.BlockHandles);
-            Assert.Null(web[probe]);
+            Assert.Same(innerWeb[probe], web[probe]);
             innerWeb[probe]["Up"].AttachEndPoint(holder, "Record");
             innerWeb[probe]["Top"].AttachEndPoint(top, "Record");
             innerWeb["Web"].ChainEndPoint(holder, "Out");
