@@ -3,19 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
-using BRAVEBEX.BaseBlocks.Account;
-using BRAVEBEX.BaseBlocks.Account.Impl;
-using BRAVEBEX.BaseBlocks.Boss;
 using BRAVEBEX.BaseBlocks.Common;
-using BRAVEBEX.BaseBlocks.Indicator;
-using BRAVEBEX.BaseBlocks.Position;
-using BRAVEBEX.BaseBlocks.Position.Impl;
-using BRAVEBEX.BaseBlocks.Rule;
-using BRAVEBEX.BaseBlocks.Tick;
-using DCRF.Common.Core;
 using DCRF.Common.Interface;
-using DCRF.Common.Kernel.Core;
-using DCRF.Common.Primitive;
+using Tests.Trading;
 using Xunit;
 
 namespace Tests.Mt4
@@ -27,8 +17,9 @@ namespace Tests.Mt4
     {
         private Process terminal;
         private string dir = Path.Combine(Path.GetTempPath(), "mt4-" + Guid.NewGuid());
-        private IBlockWeb web, boss;
-        private Guid bossId, accountManager, positionManager, account;
+        private Quant quant = new Quant();
+        private IBlock positions;
+        private Guid account;
         private Guid rule = Guid.NewGuid();
 
         public Mt4Tests()
@@ -42,49 +33,19 @@ namespace Tests.Mt4
             // MT4Account's watcher gives up on a done folder that does not exist yet.
             Wait(delegate { return File.Exists(Path.Combine(dir, "experts/files/qs/done/AccountInfo.txt")); });
 
-            RuntimeBlockBroker broker = new RuntimeBlockBroker();
-            broker.AddBlock<QuantBoss>();
-            broker.AddBlock<TickManager>();
-            broker.AddBlock<IndicatorManager>();
-            broker.AddBlock<RuleManager>();
-            broker.AddBlock<PositionManager>();
-            broker.AddBlock<BRAVEBEX.BaseBlocks.PositionDB.PositionDB>();
-            broker.AddBlock<AccountManager>();
-            broker.AddBlock<GeneralManager>();
-            broker.AddBlock<MT4Account>();
-            broker.AddBlock<TrailingStop>();
-            web = new BlockWeb("top", broker);
-            bossId = web.AddBlock(CID.New("QuantBoss"));
-            boss = Inner(web, bossId);
-            accountManager = (Guid)boss[bossId].ProcessRequest("GetAccountManagerId");
-            positionManager = (Guid)boss[bossId].ProcessRequest("GetPositionManagerId");
-
-            IBlockWeb accounts = Inner(boss, accountManager);
-            account = accounts.AddBlock(CID.New("MT4Account"));
-            accounts[account]["MT4TerminalPath"].AttachValue(dir);
-            accounts[account]["Rules"].AttachValue(rule);
-            accounts[account]["PositionFilled"].ChainEndPoint(accountManager, "PositionFilled");
-            accounts[account]["PositionUpdated"].ChainEndPoint(accountManager, "PositionUpdated");
-
-            IBlockWeb monitors = Inner(boss, positionManager);
-            Guid trailing = monitors.AddBlock(CID.New("TrailingStop"));
-            monitors[trailing]["StopLevel"].AttachValue(30);
-            monitors[trailing]["Rules"].AttachValue(rule);
-            foreach (string key in new[] { "GetAccountInfo", "GetOpenPositions", "GetOpenPosition", "UpdatePosition" })
-                monitors[trailing][key].ChainEndPoint(positionManager, key);
+            account = quant.AddAccount(rule, "MT4Account");
+            Quant.Inner(quant.Manager("GetAccountManagerId"))[account]["MT4TerminalPath"].AttachValue(dir);
+            positions = quant.Manager("GetPositionManagerId");
+            Quant.Inner(positions)[quant.AddMonitor("TrailingStop", rule)]["StopLevel"].AttachValue(30);
         }
 
         public void Dispose()
         {
-            web.DeleteBlock(bossId);
+            foreach (Guid id in quant.Web.BlockHandles)
+                quant.Web.DeleteBlock(id);
             terminal.Kill();
             terminal.WaitForExit();
             Directory.Delete(dir, true);
-        }
-
-        private static IBlockWeb Inner(IBlockWeb parent, Guid block)
-        {
-            return parent[block].ProcessRequest("ProcessMetaService", BlockMetaServiceType.Type, null, null) as IBlockWeb;
         }
 
         private static void Wait(Func<bool> done)
@@ -95,15 +56,15 @@ namespace Tests.Mt4
 
         private PositionData Open(OrderType type)
         {
-            boss[positionManager].ProcessRequest("CheckNewPosition", type, 0.0, "EURUSD", rule);
+            positions.ProcessRequest("CheckNewPosition", type, 0.0, "EURUSD", rule);
             List<Guid> open = null;
-            Wait(delegate { open = (List<Guid>)boss[positionManager]["GetOpenPositions"].ProcessRequest(rule, "EURUSD"); return open.Count > 0; });
-            return (PositionData)boss[positionManager]["GetOpenPosition"].ProcessRequest(open[0]);
+            Wait(delegate { open = (List<Guid>)positions["GetOpenPositions"].ProcessRequest(rule, "EURUSD"); return open.Count > 0; });
+            return (PositionData)positions["GetOpenPosition"].ProcessRequest(open[0]);
         }
 
         private double StopLossAfter(PositionData position, double bid, double ask, double expected)
         {
-            boss[positionManager].ProcessRequest("ProcessTick", new TickData("EURUSD", bid, ask, 0));
+            positions.ProcessRequest("ProcessTick", new TickData("EURUSD", bid, ask, 0));
             Wait(delegate { return Math.Abs(position.StopLoss - expected) < 1e-9; });
             Thread.Sleep(300); // a reply to a wrongly sent update would be back by now
             return position.StopLoss;
@@ -116,16 +77,16 @@ namespace Tests.Mt4
             Assert.Equal("1001", position.ExternalKey);
             Assert.Equal(account, position.OwnerAccount);
 
-            boss[positionManager]["UpdatePosition"].ProcessRequest(position.Id, PositionUpdateType.UpdateTakeProfit, new object[] { 1.3 });
+            positions["UpdatePosition"].ProcessRequest(position.Id, PositionUpdateType.UpdateTakeProfit, new object[] { 1.3 });
             Wait(delegate { return position.TakeProfit == 1.3; });
             Assert.Equal(1.3, position.TakeProfit);
 
-            boss[positionManager]["UpdatePosition"].ProcessRequest(position.Id, PositionUpdateType.Close, new object[] { 1.29, 5L });
+            positions["UpdatePosition"].ProcessRequest(position.Id, PositionUpdateType.Close, new object[] { 1.29, 5L });
             Wait(delegate { return position.Status == OrderStatus.Closed; });
             Assert.Equal(1.29, position.ClosePrice);
 
-            Assert.Equal("0.01", boss[accountManager].ProcessRequest("GetAccountInfo", account, AccountInfoMode.Point, "USDJPY"));
-            Assert.Equal("10000", boss[accountManager].ProcessRequest("GetAccountInfo", account, AccountInfoMode.Balance, null));
+            Assert.Equal("0.01", quant.Manager("GetAccountManagerId").ProcessRequest("GetAccountInfo", account, AccountInfoMode.Point, "USDJPY"));
+            Assert.Equal("10000", quant.Manager("GetAccountManagerId").ProcessRequest("GetAccountInfo", account, AccountInfoMode.Balance, null));
         }
 
         [Theory]

@@ -7,6 +7,7 @@ using System.Threading;
 using BRAVEBEX.BaseBlocks.Account;
 using BRAVEBEX.BaseBlocks.Account.Impl;
 using BRAVEBEX.BaseBlocks.Boss;
+using BRAVEBEX.BaseBlocks.Canvas;
 using BRAVEBEX.BaseBlocks.Common;
 using BRAVEBEX.BaseBlocks.Indicator;
 using BRAVEBEX.BaseBlocks.Indicator.Impl;
@@ -16,6 +17,7 @@ using BRAVEBEX.BaseBlocks.Rule;
 using BRAVEBEX.BaseBlocks.Rule.Impl;
 using BRAVEBEX.BaseBlocks.Tick;
 using BRAVEBEX.BaseBlocks.Tick.Impl;
+using BRAVEBEX.BaseBlocks.Visualizer;
 using DCRF.Common.Core;
 using DCRF.Common.Interface;
 using DCRF.Common.Kernel.Core;
@@ -28,6 +30,7 @@ namespace Tests.Trading
     /// </summary>
     public class Quant
     {
+        public IBlockWeb Web;
         public IBlock Boss;
         public IBlockWeb BossWeb;
 
@@ -40,8 +43,9 @@ namespace Tests.Trading
             broker.AddBlock<RuleManager>(); broker.AddBlock<MACross>();
             broker.AddBlock<PositionManager>(); broker.AddBlock<SinglePosition>(); broker.AddBlock<DummyMonitor>();
             broker.AddBlock<BRAVEBEX.BaseBlocks.PositionDB.PositionDB>(); broker.AddBlock<AccountManager>(); broker.AddBlock<DummyAccount>();
-            IBlockWeb web = new BlockWeb("top", broker);
-            Boss = web[web.AddBlock(CID.New("QuantBoss"))];
+            broker.AddBlock<MT4Account>(); broker.AddBlock<TrailingStop>(); broker.AddBlock<TextListCanvas>(); broker.AddBlock<NumberVisualizer>();
+            Web = new BlockWeb("top", broker);
+            Boss = Web[Web.AddBlock(CID.New("QuantBoss"))];
             BossWeb = Inner(Boss);
         }
 
@@ -77,23 +81,26 @@ namespace Tests.Trading
             return id;
         }
 
-        public void AddMonitor(string blockType, Guid rule)
+        public Guid AddMonitor(string blockType, Guid rule)
         {
             Guid manager = Id("GetPositionManagerId");
             IBlockWeb web = Inner(BossWeb[manager]);
             Guid id = web.AddBlock(CID.New(blockType));
             web[id]["Rules"].AttachValue(rule);
-            web[id]["GetOpenPositions"].ChainEndPoint(manager, "GetOpenPositions");
+            foreach (string key in new[] { "GetAccountInfo", "GetOpenPositions", "GetOpenPosition", "UpdatePosition" })
+                web[id][key].ChainEndPoint(manager, key);
+            return id;
         }
 
-        public void AddAccount(Guid rule)
+        public Guid AddAccount(Guid rule, string blockType = "DummyAccount")
         {
             Guid manager = Id("GetAccountManagerId");
             IBlockWeb web = Inner(BossWeb[manager]);
-            Guid id = web.AddBlock(CID.New("DummyAccount"));
+            Guid id = web.AddBlock(CID.New(blockType));
             web[id]["Rules"].AttachValue(rule);
             web[id]["PositionFilled"].ChainEndPoint(manager, "PositionFilled");
             web[id]["PositionUpdated"].ChainEndPoint(manager, "PositionUpdated");
+            return id;
         }
 
         public Hashtable Stats(Guid id, StatLevel level = StatLevel.Critical)

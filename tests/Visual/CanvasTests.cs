@@ -1,20 +1,13 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using BRAVEBEX.BaseBlocks.Account;
-using BRAVEBEX.BaseBlocks.Boss;
 using BRAVEBEX.BaseBlocks.Canvas;
 using BRAVEBEX.BaseBlocks.Common;
-using BRAVEBEX.BaseBlocks.Indicator;
-using BRAVEBEX.BaseBlocks.Indicator.Impl;
-using BRAVEBEX.BaseBlocks.Position;
-using BRAVEBEX.BaseBlocks.Rule;
-using BRAVEBEX.BaseBlocks.Tick;
-using BRAVEBEX.BaseBlocks.Visualizer;
 using DCRF.Common.Core;
 using DCRF.Common.Interface;
 using DCRF.Common.Kernel.Core;
 using DCRF.Common.Primitive;
+using Tests.Trading;
 using Xunit;
 
 namespace Tests.Visual
@@ -35,11 +28,6 @@ namespace Tests.Visual
             form.Dispose();
         }
 
-        private static IBlockWeb innerOf(IBlockWeb web, Guid block)
-        {
-            return web[block].ProcessRequest("ProcessMetaService", BlockMetaServiceType.Type, null, null) as IBlockWeb;
-        }
-
         [Fact]
         public void CanvasPutsItsListBoxInTheContainer()
         {
@@ -57,32 +45,16 @@ namespace Tests.Visual
         [Fact]
         public void BoundVisualizerWritesALinePerTickWithTheIndicatorValue()
         {
-            RuntimeBlockBroker broker = new RuntimeBlockBroker();
-            broker.AddBlock<QuantBoss>();
-            broker.AddBlock<TickManager>();
-            broker.AddBlock<IndicatorManager>();
-            broker.AddBlock<RuleManager>();
-            broker.AddBlock<PositionManager>();
-            broker.AddBlock<BRAVEBEX.BaseBlocks.PositionDB.PositionDB>();
-            broker.AddBlock<AccountManager>();
-            broker.AddBlock<GeneralManager>();
-            broker.AddBlock<MovingAverage>();
-            broker.AddBlock<BarList>();
-            broker.AddBlock<Price>();
-            broker.AddBlock<TextListCanvas>();
-            broker.AddBlock<NumberVisualizer>();
-            IBlockWeb top = new BlockWeb("top", broker);
-            Guid boss = top.AddBlock(CID.New("QuantBoss"));
-            IBlockWeb bossWeb = innerOf(top, boss);
-            Guid tickManager = (Guid)top[boss].ProcessRequest("GetTickServerId");
-            Guid indicatorManager = (Guid)top[boss].ProcessRequest("GetIndicatorManagerId");
-            Guid ma = (Guid)bossWeb[indicatorManager].ProcessRequest("GetIndicatorReference", CID.New("MovingAverage"),
+            Quant quant = new Quant();
+            IBlockWeb bossWeb = quant.BossWeb;
+            Guid tickManager = quant.Id("GetTickServerId");
+            Guid ma = (Guid)quant.Manager("GetIndicatorManagerId").ProcessRequest("GetIndicatorReference", CID.New("MovingAverage"),
                 new object[] { 0, 1, 0, BarPriceType.Close }, new[] { "EURUSD" });
 
             IBlockWeb visualizers = null, canvases = null;
             foreach (Guid id in bossWeb.BlockHandles)
             {
-                IBlockWeb web = innerOf(bossWeb, id);
+                IBlockWeb web = Quant.Inner(bossWeb[id]);
                 if (web != null && web.Id == "VisualizerManagerWeb") visualizers = web;
                 if (web != null && web.Id == "CanvasManagerWeb") canvases = web;
             }
