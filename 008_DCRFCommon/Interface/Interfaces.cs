@@ -31,8 +31,8 @@ namespace DCRF.Common.Interface
         void DeleteBlock(Guid blockId);
 
         /// <summary>
-        /// Finds the block here, then in the parent webs (so the container block too) and the
-        /// connected webs; null when none holds it.
+        /// Finds the block here, in the inner webs of its blocks, then in the parent webs (so the
+        /// container block too) and the connected webs; null when none holds it.
         /// </summary>
         IBlock this[Guid blockId] { get; }
 
