@@ -62,22 +62,24 @@ namespace Tests.DataLayer
                 new[] { "Id", "Name", "Qty", "Active", "Made", "OwnerId" }.Select(found.GetFieldValue));
 
             found.SetFieldValue("Qty", 7);
+            found.SetFieldValue("Name", null);
             found.SaveData();
-            Assert.Equal(7, dm.SearchRow("Item", id).GetFieldValue("Qty"));
+            Assert.Equal(new object[] { 7, null }, new[] { "Qty", "Name" }.Select(dm.SearchRow("Item", id).GetFieldValue));
             found.Delete();
             Assert.False(((DalRow)dm.SearchRow("Item", id)).IsValidRow);
 
-            // a key that is no identity: saved as given, found and deleted by its key fields
+            // a text key that is no identity: saved as given, found by the row's key fields
             DynamicRow tag = (DynamicRow)dm.NewTableRow("Tag");
-            tag.SetFieldValue("Code", "t1");
+            tag.SetFieldValue("Code", "red");
             tag.SetFieldValue("Label", "first");
-            tag.SetDirtyFlags(); // key fields never turn dirty by themselves
             tag.SaveData();
-            DalFieldCollection key = new DalFieldCollection();
-            key.AddField(tag["Code"]);
-            Assert.Equal("first", dm.SearchRow("Tag", key).GetFieldValue("Label"));
-            dm.DeleteRow("Tag", key);
-            Assert.False(((DalRow)dm.SearchRow("Tag", key)).IsValidRow);
+            DynamicRow foundTag = (DynamicRow)dm.SearchRow("Tag", tag.PrimaryKeyFields);
+            Assert.Equal("first", foundTag.GetFieldValue("Label"));
+            foundTag.SetFieldValue("Label", "second");
+            foundTag.SaveData();
+            Assert.Equal("red:second", DBCore.getInstance().RunScalar("SELECT Code || ':' || Label FROM Tag"));
+            foundTag.Delete();
+            Assert.False(((DalRow)dm.SearchRow("Tag", tag.PrimaryKeyFields)).IsValidRow);
         }
 
         [Fact]
@@ -91,7 +93,6 @@ namespace Tests.DataLayer
             DynamicRow tag = (DynamicRow)dm.NewTableRow("Tag");
             tag.SetFieldValue("Code", "t1");
             tag.SetFieldValue("Label", "ann");
-            tag.SetDirtyFlags();
             tag.SaveData();
 
             Assert.Equal(2, dm.SearchRows("Item", "Qty > 0").Count);
@@ -147,12 +148,15 @@ namespace Tests.DataLayer
             isc.Criteria.AddCriteria("Qty", iqty);
             isc.Criteria.AddCriteria("Made", new I.DateTimeCriteria("Made"));
 
-            string expected = "SELECT  DISTINCT  TOP 5 Name,Qty FROM Item WHERE (Qty = 1)  GROUP BY Name  HAVING COUNT(*) > 1  ORDER BY Name ";
-            Assert.Equal(expected, sc.GetSelectCommand("Item"));
-            Assert.Equal(expected, isc.GetSelectCommand("Item"));
+            string expected = "SELECT  DISTINCT {0}Name,Qty FROM Item WHERE (Qty = 1)  GROUP BY Name  HAVING COUNT(*) > 1  ORDER BY Name {1}";
+            Assert.Equal(string.Format(expected, "", " LIMIT 5 "), sc.GetSelectCommand("Item"));
+            Assert.Equal(string.Format(expected, " TOP 5 ", ""), isc.GetSelectCommand("Item"));
             sc.strCriteria = isc.strCriteria = "Qty > 2";
             Assert.Contains(" WHERE Qty > 2  GROUP BY", sc.GetSelectCommand("Item"));
             Assert.Contains(" WHERE Qty > 2  GROUP BY", isc.GetSelectCommand("Item"));
+
+            foreach (int qtyMade in new[] { 2, 9, 5 }) NewItem("n" + qtyMade, qtyMade, true, DateTime.Today);
+            Assert.Equal(new object[] { 9, 5 }, dm.SearchRows("Item", (object)new SelectCriteria { topX = "2", orderBy = "Qty DESC" }).Cast<DynamicRow>().Select(r => r.GetFieldValue("Qty")));
         }
 
         [Fact]
@@ -174,6 +178,7 @@ namespace Tests.DataLayer
             }
             BaseBusinessObject fromRow = BaseBusinessObject.InitFromRow(dt.Rows[0], BaseBusinessObject.InitSchemaFromTable(dt));
             Assert.Equal(5, fromRow.GetFieldValue("Qty"));
+            Assert.Equal(typeof(long), fromRow.GetFieldType("OwnerId")); // null, yet typed by its column
 
             Customer fromRowObject = new Customer(row);
             fromRowObject["Qty"] = 9;

@@ -35,6 +35,7 @@ namespace DBML.Common
         
 		public void SetNull(){
 			fValue = null;
+			updateDirty();
 		}
 
 		/// <summary>

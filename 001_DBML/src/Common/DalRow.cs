@@ -234,6 +234,10 @@ namespace DBML.Common
 					throw new Exception("Cannot update or delete a row whose primary key value is null.");
 				}
 				string pkFieldValue = PKFieldsSnapshot[pkField].ToString();
+				if (this[pkField].needsSingleQuote())
+				{
+					pkFieldValue = "'" + QuoteLiteral(pkFieldValue) + "'";
+				}
 				sb.Append(string.Format("({0}={1}) {2}", pkField,pkFieldValue,"AND"));
 			}
 			if (sb.Length > 0)
@@ -248,11 +252,13 @@ namespace DBML.Common
 		private void RebuildPKFieldsSnapshot()
 		{
 			PKFieldsSnapshot.Clear();
+			innerPKCollection = new DBML.Common.Concrete.DalFieldCollection();
 			foreach (DalField field in fields)
 			{
 				if (field.primary)
 				{
 					PKFieldsSnapshot.Add(field.name,field.fValue);
+					innerPKCollection.AddField(field);
 				}
 			}
 		}
@@ -679,7 +685,8 @@ namespace DBML.Common
 				{
 					N = "N";
 				}
-				if (fields[i].isDirty) 
+				// a key that is no identity is the caller's to give, though it never turns dirty
+				if (fields[i].isDirty || (fields[i].primary && fields[i].name != identityFieldName)) 
 				{ 
 					sb1.Append("["); 
 					sb1.Append(fields[i].name); 

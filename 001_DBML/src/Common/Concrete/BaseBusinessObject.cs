@@ -72,7 +72,7 @@ namespace DBML.Common.Concrete
                 {
                     bbo.fields[fieldName] = dr[fieldName];
                 }
-                bbo.fieldTypes[fieldName] = dr[fieldName].GetType();
+                bbo.fieldTypes[fieldName] = dr.Table.Columns[fieldName].DataType;
             }
             return bbo;
         }

@@ -45,7 +45,7 @@ namespace DBML.Common.Criteria
 			{
 				retVal = retVal.Append(" DISTINCT ");
 			}
-			if (topX != "")
+			if (topX != "" && DBCore.ProviderType != ProviderType.SQLite)
 			{
 				retVal = retVal.Append(" TOP " + topX + " ");
 			}
@@ -89,6 +89,10 @@ namespace DBML.Common.Criteria
             if (orderBy != "")
 			{
 				retVal = retVal.Append(" ORDER BY " + orderBy + " ");
+			}
+			if (topX != "" && DBCore.ProviderType == ProviderType.SQLite)
+			{
+				retVal = retVal.Append(" LIMIT " + topX + " ");
 			}
 			return retVal.ToString();
 		}
