@@ -29,6 +29,7 @@ namespace DCRF.Common.Support
         /// </summary>
         public static object ProcessRequest(IBlock instance, string serviceName, params object[] args)
         {
+            if (args == null) args = new object[] { null }; // a lone null argument arrives as a null array
             MethodInfo method = FindServiceMethod(instance, serviceName, args);
             if (method == null)
             {

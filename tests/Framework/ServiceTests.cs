@@ -46,6 +46,7 @@ namespace Tests.Framework
         {
             Assert.Equal("my services", block.ProcessRequest("Name", "my "));
             Assert.Equal("services", block.ProcessRequest("Name", new object[] { null }));
+            Assert.Equal("services", block.ProcessRequest("Name", null));
         }
 
         [Theory]
