@@ -13,6 +13,8 @@ namespace DBML.Common.Provider
 		OleDbConnection con;
 		OleDbCommand cmd;
 		OleDbTransaction transaction;
+		// as given, for Clone: once the connection is open, its ConnectionString drops a password
+		string connectionString;
 
 		public AccessProvider(string connectionString)
 		{
@@ -31,6 +33,7 @@ namespace DBML.Common.Provider
 
 		public void Initialize(string parameters)
 		{
+			connectionString = parameters;
 			con = new OleDbConnection(parameters);
 			cmd = new OleDbCommand();
 			cmd.CommandType = CommandType.Text;
@@ -76,7 +79,15 @@ namespace DBML.Common.Provider
 		{
 			con.Open();
 			cmd.CommandText = sql;
-			return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			try
+			{
+				return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			}
+			catch
+			{
+				con.Close();
+				throw;
+			}
 		}
 
 		public object RunScalar(string sql)
@@ -103,7 +114,7 @@ namespace DBML.Common.Provider
 
 		public IProvider Clone()
 		{
-			AccessProvider ap = new AccessProvider(con.ConnectionString);
+			AccessProvider ap = new AccessProvider(connectionString);
 			return (IProvider) ap;
 		}
 

@@ -102,7 +102,15 @@ namespace DBML.Common.Provider
 			Open();
 			// closing a reader that closes the connection disposes its command: each reader gets its own
 			SQLiteCommand readerCmd = new SQLiteCommand(sql, con);
-			return readerCmd.ExecuteReader(transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
+			try
+			{
+				return readerCmd.ExecuteReader(transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
+			}
+			catch
+			{
+				Close();
+				throw;
+			}
 		}
 
 		public object RunScalar(string sql)

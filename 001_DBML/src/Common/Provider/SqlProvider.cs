@@ -24,6 +24,10 @@ namespace DBML.Common.Provider
 		private SqlConnection con;
 		private SqlCommand cmd;
 		private SqlTransaction transaction;
+		/// <summary>
+		/// As given, for Clone: once the connection is open, its ConnectionString drops the password.
+		/// </summary>
+		private string connectionString;
 		public SqlProvider(string connectionString){
 			Initialize(connectionString);
 		}
@@ -39,11 +43,23 @@ namespace DBML.Common.Provider
 		/// rely on switching back to Text after they run.
 		/// </summary>
 		public void Initialize(string parameters){
+			connectionString = parameters;
 			con = new SqlConnection(parameters);
 			cmd = new SqlCommand();
 			cmd.CommandType = CommandType.Text;
 			cmd.Connection = con;
 			transaction = null;
+		}
+
+		// the connection stays open from BeginTransaction to its commit or rollback
+		private void Open(){
+			if(con.State != ConnectionState.Open)
+				con.Open();
+		}
+
+		private void Close(){
+			if(transaction == null)
+				con.Close();
 		}
 
 		public void ChangeDatabase(string db){
@@ -52,53 +68,56 @@ namespace DBML.Common.Provider
 		public void Run(string sql){
 			try{
 				cmd.CommandText = sql;
-				// Opening fails if the connection is already open, for example while a reader from
-				// RunReader is still unread.
-				con.Open();
+				// Running fails while a reader from RunReader is still unread.
+				Open();
 				cmd.ExecuteNonQuery();
 			}finally{
-				con.Close();
+				Close();
 			}
 		}
 		public int RunInt(string sql){
 			try{
-				con.Open();
+				Open();
 				cmd.CommandText = sql;
-				// Unboxes through decimal, so the scalar must come back as a decimal, such as the
-				// numeric result of SELECT @@IDENTITY; an int or null result throws an invalid
-				// cast.
-				int i =(int) (decimal)cmd.ExecuteScalar();
+				// Takes the numeric (decimal) result of SELECT @@IDENTITY as well as an int, such
+				// as a count.
+				int i =Convert.ToInt32(cmd.ExecuteScalar());
 				return i;
 			}finally{
-				con.Close();
+				Close();
 			}
 		}
 		/// <summary>
 		/// The caller must close the reader, because CommandBehavior.CloseConnection is what closes
-		/// the shared connection again.
+		/// the shared connection again (outside a transaction).
 		/// </summary>
 		public IDataReader RunReader(string sql){
-			con.Open();
+			Open();
 			cmd.CommandText = sql;
 			queryCounter++;
 			Trace.WriteLine("QueryCounter=" + queryCounter.ToString());
-			return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+			try{
+				return cmd.ExecuteReader(transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
+			}catch{
+				Close();
+				throw;
+			}
 		}
 		public object RunScalar(string sql){
 			try{
 				cmd.CommandText = sql;
-				con.Open();
+				Open();
 				object o = cmd.ExecuteScalar();
 				// The finally block closes the connection as well; closing twice is harmless.
-				con.Close();
+				Close();
 				return o;
 			}finally{
-				con.Close();
+				Close();
 			}
 		}
 		/// <summary>
 		/// Uses the parameters the caller put into Parameters beforehand. Fill opens and closes the
-		/// connection by itself.
+		/// connection by itself, or leaves it open inside a transaction.
 		/// </summary>
 		public DataSet RunSp(string spName){
 			DataSet ds = new DataSet();
@@ -109,12 +128,11 @@ namespace DBML.Common.Provider
 				cmd.CommandType = CommandType.StoredProcedure;
 
 				da.Fill(ds);
-				// Reached only when Fill succeeds; if it throws, the command stays in
-				// StoredProcedure mode with its old parameters.
+			}finally{
+				// also when Fill throws, so later text queries don't run as this procedure
 				cmd.CommandType = CommandType.Text;
 				cmd.Parameters.Clear();				
-			}finally{
-				con.Close();
+				Close();
 			}
 			return ds;
 		}
@@ -129,7 +147,7 @@ namespace DBML.Common.Provider
 		/// </summary>
 		public IProvider Clone()
 		{
-			SqlProvider prov = new SqlProvider(con.ConnectionString);
+			SqlProvider prov = new SqlProvider(connectionString);
 			return prov;
 		}
 
@@ -143,18 +161,25 @@ namespace DBML.Common.Provider
 		#region Transaction
 
 		public void BeginTransaction(){
-			// The shared command is never enlisted in this transaction, and Run and RunReader open
-			// and close the connection around each call.
+			// The shared command runs in this transaction until its commit or rollback.
+			Open();
 			transaction = con.BeginTransaction();
+			cmd.Transaction = transaction;
 		}
 
 		public void CommitTransaction(){
-			if( transaction!= null)
+			if( transaction!= null){
 				transaction.Commit();
+				transaction = null;
+				Close();
+			}
 		}
 		public void RoolBacktransaction(){
-			if(transaction != null)
+			if(transaction != null){
 				transaction.Rollback();
+				transaction = null;
+				Close();
+			}
 		}
 		public bool SupportsTransaction{
 			get{
@@ -174,17 +199,21 @@ namespace DBML.Common.Provider
 		public string[] Databases(){
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.CommandText = "sp_databases";
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			// Resetting here is safe because the reader is already running; the next query on this
-			// instance expects a Text command with no parameters.
-			cmd.CommandType = CommandType.Text;
-			cmd.Parameters.Clear();
 			ArrayList list = new ArrayList();
-			while(dr.Read()){
-				list.Add(dr[0]);
+			try{
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				while(dr.Read()){
+					list.Add(dr[0]);
+				}
+				dr.Close();
+			}finally{
+				// also when the call fails; the next query on this instance expects a Text command
+				// with no parameters and, outside a transaction, a closed connection
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
-			dr.Close();
 			string[] dbNames = new string[list.Count];
 			int i=0;
 			// Each value read must be a string, or the cast in the foreach throws.
@@ -203,17 +232,18 @@ namespace DBML.Common.Provider
 			// The type list goes in quoted, the way sp_tables expects it.
 			param = new SqlParameter("@table_type","'TABLE'");
 			cmd.Parameters.Add(param);
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 			try{
-				cmd.CommandType = CommandType.Text;
-				cmd.Parameters.Clear();
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 				while(dr.Read()){
 					// Column 2 of the sp_tables result is the table name.
 					tbls.Add(dr[2]);
 				}
-			}finally{
 				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
 			DBTable[] arrRet = new DBTable[tbls.Count];
 			int i=0;
@@ -242,16 +272,17 @@ namespace DBML.Common.Provider
 			cmd.Parameters.Add(param);
 			param = new SqlParameter("@table_type","'VIEW'");
 			cmd.Parameters.Add(param);
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 			try{
-				cmd.CommandType = CommandType.Text;
-				cmd.Parameters.Clear();
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 				while(dr.Read()){
 					tbls.Add(dr[2]);
 				}
-			}finally{
 				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
 			DBTable[] arrRet = new DBTable[tbls.Count];
 			int i=0;
@@ -319,8 +350,8 @@ namespace DBML.Common.Provider
 
 		}
 		/// <summary>
-		/// Primary-key data is merged first and foreign-key data last, so a column that is both
-		/// ends up with isForeign true and isPrimary false.
+		/// Primary-key data is merged first and foreign-key data last; a column that is both keeps
+		/// isPrimary and gets isForeign.
 		/// </summary>
 		public DBField[] Columns(string tableName){
 			DBField[] allFields = InnerReadColumns(tableName, "");
@@ -332,8 +363,8 @@ namespace DBML.Common.Provider
 		}
 
 		/// <summary>
-		/// Copies the key flags onto the matching fields by name. Fields with no match keep the
-		/// values InnerReadColumnData gave them.
+		/// Copies the key flags onto the matching fields by name, keeping a primary flag set before.
+		/// Fields with no match keep the values InnerReadColumnData gave them.
 		/// </summary>
 		private void MergeFieldsData(DBField[] allFields, DBField[] specialFields){
 			foreach(DBField fld in allFields)
@@ -341,7 +372,7 @@ namespace DBML.Common.Provider
 				int index= this.FieldsIndexOfValue(specialFields, fld.name);
 				if(index != -1){
 					fld.isForeign = specialFields[index].isForeign;
-					fld.isPrimary = specialFields[index].isPrimary;
+					fld.isPrimary = fld.isPrimary || specialFields[index].isPrimary;
 					fld.foreignTable = specialFields[index].foreignTable;
 				}
 			}
@@ -386,21 +417,20 @@ namespace DBML.Common.Provider
 				param = new SqlParameter("@column_name",columnName);
 				cmd.Parameters.Add(param);
 			}
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			cmd.Parameters.Clear();
-			cmd.CommandType = CommandType.Text;
 			try{
-				cmd.Parameters.Clear();
-				cmd.CommandType = CommandType.Text;
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 				while(dr.Read())
 				{
 					DBField fld = new DBField();
 					InnerReadColumnData(dr,fld);
 					fields.Add(fld);
 				}
-			}finally{
 				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
 			DBField[] retArray = new DBField[fields.Count];
 			int i =0;
@@ -446,16 +476,20 @@ namespace DBML.Common.Provider
 			cmd.CommandText = "sp_pkeys";
 			SqlParameter param = new SqlParameter("@table_name",tableName);
 			cmd.Parameters.Add(param);
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			cmd.Parameters.Clear();
-			cmd.CommandType = CommandType.Text;
-			// Column 3 of sp_pkeys is the key column name. The reader is closed before the loop
-			// below reopens the shared connection.
-			while(dr.Read()){
-				list.Add(dr.GetString(3));
+			try{
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				// Column 3 of sp_pkeys is the key column name. The reader is closed before the loop
+				// below reopens the shared connection.
+				while(dr.Read()){
+					list.Add(dr.GetString(3));
+				}
+				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
-			dr.Close();
 			DBField[] retVal = new DBField[list.Count];
 			for (int i=0; i< list.Count; i++){
 				string columnName = (string)list[i];
@@ -476,17 +510,21 @@ namespace DBML.Common.Provider
 			// its column.
 			SqlParameter param = new SqlParameter("@pktable_name",tableName);
 			cmd.Parameters.Add(param);
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			cmd.Parameters.Clear();
-			cmd.CommandType = CommandType.Text;
-			while(dr.Read()){
-				string[] strArray = new string[2];
-				strArray[0] = dr.GetString(6);
-				strArray[1] = dr.GetString(7);
-				list.Add(strArray);
+			try{
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				while(dr.Read()){
+					string[] strArray = new string[2];
+					strArray[0] = dr.GetString(6);
+					strArray[1] = dr.GetString(7);
+					list.Add(strArray);
+				}
+				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
-			dr.Close();
 			return list;
 		}
 		public DBField[] ForeignKeyColumns(string tableName){
@@ -497,15 +535,19 @@ namespace DBML.Common.Provider
 			// the referenced table, so it always holds an even count.
 			SqlParameter param = new SqlParameter("@fktable_name",tableName);
 			cmd.Parameters.Add(param);
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			cmd.Parameters.Clear();
-			cmd.CommandType = CommandType.Text;
-			while(dr.Read()){
-				list.Add(dr["FKCOLUMN_NAME"].ToString());
-				list.Add(dr.GetString(2));
+			try{
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				while(dr.Read()){
+					list.Add(dr["FKCOLUMN_NAME"].ToString());
+					list.Add(dr.GetString(2));
+				}
+				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
-			dr.Close();
 			DBField[] retVal = new DBField[list.Count/2];
 			for (int i=0; i< list.Count; i+=2){
 				string columnName = (string)list[i];
@@ -537,22 +579,26 @@ namespace DBML.Common.Provider
 		private ArrayList GetProcedureNames(){
 			cmd.CommandText = "sp_stored_procedures";
 			cmd.CommandType = CommandType.StoredProcedure;
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			cmd.CommandType = CommandType.Text;
 			ArrayList names = new ArrayList();
-			while(dr.Read()){
-				string name = dr.GetString(2);
-				// sp_stored_procedures reports names with a ";number" suffix, which is cut off
-				// here, e.g. "GetUser;1" becomes "GetUser".
-				int semiColonPos = name.IndexOf(";");
-				if (semiColonPos != -1)
-				{
-					name = name.Substring(0,semiColonPos);
+			try{
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				while(dr.Read()){
+					string name = dr.GetString(2);
+					// sp_stored_procedures reports names with a ";number" suffix, which is cut off
+					// here, e.g. "GetUser;1" becomes "GetUser".
+					int semiColonPos = name.IndexOf(";");
+					if (semiColonPos != -1)
+					{
+						name = name.Substring(0,semiColonPos);
+					}
+					names.Add(name);
 				}
-				names.Add(name);
+				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				Close();
 			}
-			dr.Close();
 			return names;
 		}
 
@@ -561,15 +607,19 @@ namespace DBML.Common.Provider
 			cmd.CommandType = CommandType.StoredProcedure;
 			SqlParameter param = new SqlParameter("@procedure_name",name);
 			cmd.Parameters.Add(param);
-			con.Open();
-			SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
-			cmd.CommandType = CommandType.Text;
-			cmd.Parameters.Clear();
 			ArrayList pair = new ArrayList();
-			while(dr.Read()){
-				pair.Add(ReadSPParameter(dr));
+			try{
+				con.Open();
+				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				while(dr.Read()){
+					pair.Add(ReadSPParameter(dr));
+				}
+				dr.Close();
+			}finally{
+				cmd.CommandType = CommandType.Text;
+				cmd.Parameters.Clear();
+				Close();
 			}
-			dr.Close();
 			DBProcedureParameter[] retarr = new DBProcedureParameter[pair.Count];
 			for (int i=0; i< retarr.Length ; i++)
 			{
@@ -583,17 +633,17 @@ namespace DBML.Common.Provider
 			param.parameterName=(string)dr["COLUMN_NAME"];
 			param.dataType = GetDataType((string)dr["TYPE_NAME"]);
 			param.sqlType = GetSqlType((string)dr["TYPE_NAME"]);
-			// COLUMN_TYPE is converted by number to ParameterDirection; a value with no matching
-			// member, such as 0, still parses and gives an undefined enum value.
+			// COLUMN_TYPE numbers the directions the ODBC way: 1 input, 2 input/output (how SQL Server
+			// reports OUTPUT parameters), 4 output, 5 the return value.
 			int ct =int.Parse(dr["COLUMN_TYPE"].ToString());
-			param.direction = (ParameterDirection) (Enum.Parse(typeof(ParameterDirection),ct.ToString()));
+			param.direction = ct == 5 ? ParameterDirection.ReturnValue : ct == 4 ? ParameterDirection.Output : ct == 2 ? ParameterDirection.InputOutput : ParameterDirection.Input;
 			param.size = (int)dr["LENGTH"];
 			return param;
 		}
 
 		/// <summary>
 		/// Returns C# source text such as "SqlDbType.Int" and not the enum itself; types not
-		/// listed, including datetime, throw.
+		/// listed throw.
 		/// </summary>
 		private string GetSqlType(string p){
 			string ord ="SqlDbType.";
@@ -616,6 +666,24 @@ namespace DBML.Common.Provider
 					return ord+"NText";
 				case "image":
 					return ord+"Image";
+				case "tinyint":
+					return ord+"TinyInt";
+				case "smallint":
+					return ord+"SmallInt";
+				case "float":
+					return ord+"Float";
+				case "real":
+					return ord+"Real";
+				case "money":
+					return ord+"Money";
+				case "decimal":
+					return ord+"Decimal";
+				case "datetime":
+					return ord+"DateTime";
+				case "smalldatetime":
+					return ord+"SmallDateTime";
+				case "nchar":
+					return ord+"NChar";
 				default:
 					throw (new Exception("Data type is not supported yet.sp"));
 			}
@@ -630,7 +698,7 @@ namespace DBML.Common.Provider
 		public bool IsAvailable() 
 		{
 			// Because the query methods close the connection when they finish, this is true only
-			// while a RunReader reader is open or something else holds it open.
+			// while a RunReader reader or a transaction is open or something else holds it open.
 			return (con.State != ConnectionState.Closed);
 		}
 
