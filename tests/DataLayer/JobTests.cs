@@ -27,6 +27,20 @@ namespace Tests.DataLayer
         public void CopyTo(IValueObject vo) { BaseCopyTo(vo); }
     }
 
+    /// <summary>A row class that defines only some of Item's columns.</summary>
+    public class ItemName : DalRow
+    {
+        public ItemName(int id)
+        {
+            tableName = "Item";
+            InitFields(2);
+            DefineField(0, "Id", enumDataType.Long, null, true);
+            DefineField(1, "Name", enumDataType.String, null, false);
+            DefinePKField("Id");
+            findRow(id);
+        }
+    }
+
     /// <summary>The jobs D1 to D7, one test each, through the library as a caller uses it.</summary>
     [Collection("DBCore")]
     public class JobTests : DbTest
@@ -83,6 +97,33 @@ namespace Tests.DataLayer
         }
 
         [Fact]
+        public void D2_RowsOfADateKeyADataTableAndASmallerRowClass()
+        {
+            DBCore.getInstance().Run("CREATE TABLE Meeting (Held DATETIME PRIMARY KEY, Note TEXT)");
+            DynamicRow meeting = (DynamicRow)dm.NewTableRow("Meeting");
+            meeting.SetFieldValue("Held", new DateTime(2024, 3, 5, 14, 30, 0));
+            meeting.SetFieldValue("Note", "first");
+            meeting.SaveData();
+            meeting.SetFieldValue("Note", "second");
+            meeting.SaveData();
+            Assert.Equal("second", DBCore.getInstance().RunScalar("SELECT Note FROM Meeting"));
+
+            int id = (int)NewItem("nut", 1, false, DateTime.Today)["Id"].AsLong();
+            Assert.Equal("nut", new ItemName(id).GetFieldValue("Name"));
+
+            DataTable dt = new DataTable("Item");
+            using (IDataReader dr = DBCore.getInstance().RunReader("SELECT * FROM Item"))
+            {
+                dt.Load(dr);
+            }
+            dt.PrimaryKey = new[] { dt.Columns["Id"] };
+            DynamicRow fromTable = new DynamicRow(dt, dt.Rows[0]);
+            fromTable.SetFieldValue("Qty", 9);
+            fromTable.SaveData();
+            Assert.Equal("nut:9", DBCore.getInstance().RunScalar("SELECT Name || ':' || Qty FROM Item"));
+        }
+
+        [Fact]
         public void D2_SearchRowsByStringAndRelatedRows()
         {
             DynamicRow owner = (DynamicRow)dm.NewTableRow("Owner");
@@ -117,6 +158,17 @@ namespace Tests.DataLayer
 
             NewItem("bolt", 5, true, DateTime.Today);
             Assert.Equal("bolt", ((DynamicRow)Assert.Single(dm.SearchRows("Item", "Qty > 0"))).GetFieldValue("Name"));
+        }
+
+        [Fact]
+        public void D3_RowsServedFromTheCacheKeepTheirOwnFields()
+        {
+            Init(new HashtableCacheProvider(), null);
+            int id = (int)NewItem("nut", 1, false, DateTime.Today)["Id"].AsLong();
+            DynamicRow first = (DynamicRow)dm.SearchRow("Item", id);
+            DynamicRow second = (DynamicRow)dm.SearchRow("Item", id);
+            first.SetFieldValue("Qty", 9);
+            Assert.Equal(new object[] { 1, 1 }, new[] { second.GetFieldValue("Qty"), dm.SearchRow("Item", id).GetFieldValue("Qty") });
         }
 
         [Fact]

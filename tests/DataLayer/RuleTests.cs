@@ -1,11 +1,16 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using DBML;
+using DBML.Common;
 using DBML.Common.Cache;
 using DBML.Common.Concrete;
 using DBML.Common.Criteria;
 using DBML.Common.Dynamic;
+using DBML.Interface.Provider;
 using DBML.Provider;
 using Xunit;
 using I = DBML.Interface.Criteria;
@@ -58,6 +63,41 @@ namespace Tests.DataLayer
             helper.SetLimit(0, 2);
             for (int i = 0; i < 3; i++) helper.AddEntry("u" + i, i, "U");
             Assert.Equal(new object[] { null, 1, 2 }, new[] { helper.GetEntry("u0"), helper.GetEntry("u1"), helper.GetEntry("u2") });
+        }
+
+        [Fact]
+        public void CacheLimitsTrimOnceLoweredAndCountEachEntryOnce()
+        {
+            Listener listener = new Listener();
+            HashtableCacheProvider cache = new HashtableCacheProvider();
+            cache.SetListener(listener);
+            Init(cache, null);
+            CacheHelper helper = CacheHelper.GetInstance();
+            for (int i = 0; i < 5; i++) helper.AddEntry("t" + i, i, "T");
+            helper.SetLimit(4, 0);
+            helper.AddEntry("t5", 5, "T");
+            Assert.Equal(2, listener.Resized);
+
+            helper.SetLimit(0, 2);
+            helper.AddEntry("u0", 0, "U");
+            helper.AddEntry("u0", 0, "U");
+            helper.AddEntry("u1", 1, "U");
+            Assert.Equal(new object[] { 0, 1 }, new[] { helper.GetEntry("u0"), helper.GetEntry("u1") });
+        }
+
+        [Fact]
+        public void CacheTakesAddsAndClearsFromManyThreads()
+        {
+            HashtableCacheProvider cache = new HashtableCacheProvider();
+            cache.SetCacheLimit(50, 10);
+            Parallel.For(0, 4, t =>
+            {
+                for (int i = 0; i < 20000; i++)
+                {
+                    cache.AddEntry(t + ":" + i, i, new[] { "T" + i % 7 });
+                    if (i % 500 == 0) cache.Clear();
+                }
+            });
         }
 
         [Theory]
@@ -130,6 +170,52 @@ namespace Tests.DataLayer
             ic.Set((I.IntCriteriaMode)mode, 1, 5);
             Assert.Equal(sql, c.GetSQLCriteria());
             Assert.Equal(interfaceSql ?? sql, ic.GetSQLCriteria());
+        }
+
+        [Fact]
+        public void IntCriteriaListGoesIntoSqlAsNumbersOnly()
+        {
+            IntCriteria c = new IntCriteria("Qty");
+            c.SetList("1,five");
+            Assert.Throws<FormatException>(() => c.GetSQLCriteria());
+        }
+
+        [Fact]
+        public void SqlTextIsTheSameUnderACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                DBCore.initializeProvider(ProviderType.SqlServer);
+                DalField made = new DalField { dataType = enumDataType.DateTime, fValue = new DateTime(2024, 3, 5, 14, 30, 0) };
+                DalField price = new DalField { dataType = enumDataType.Double, fValue = 3.5 };
+                I.DateTimeCriteria ic = new I.DateTimeCriteria("Made");
+                ic.Set(I.DateTimeCriteriaMode.OnlyThis, new DateTime(2024, 3, 1), DateTime.MinValue);
+                Assert.Equal(new[] { "2024/3/5 14:30:00", "3.5", "Made = '2024/3/1'" }, new[] { made.AsString(), price.AsString(), ic.GetSQLCriteria() });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void NullFieldsMatchAsIsNull()
+        {
+            NewItem("nut", 1, false, DateTime.Today);
+            DalFieldCollection noOwner = new DalFieldCollection();
+            noOwner.AddField(new DalField { name = "OwnerId", dataType = enumDataType.Long });
+            Assert.True(((DalRow)dm.SearchRow("Item", noOwner)).IsValidRow);
+            Assert.Equal(" (Name IS NULL) ", new DalField { name = "Name" }.GetAsSQLCriteria());
+        }
+
+        [Fact]
+        public void FieldCollectionCloneKeepsItsOnlyField()
+        {
+            DalFieldCollection key = new DalFieldCollection();
+            key.AddField(new DalField { name = "Code", fValue = "red" });
+            Assert.Equal("red", key.Clone().GetOnlyField());
         }
 
         [Theory]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using DBML.Interface.Provider;
 
 namespace DBML.Common
@@ -76,12 +77,12 @@ namespace DBML.Common
 				return (bool)fValue ==true ? "1":"0";
 			if(this.dataType == enumDataType.typeDate)
 			{
-				// Any provider except SQLite gets "yyyy/M/d", so the time of day is dropped, e.g.
-				// 5 March 2024 14:30 becomes "2024/3/5".
+				// Any provider except SQLite gets "yyyy/M/d HH:mm:ss", whatever the culture's separators, e.g.
+				// 5 March 2024 14:30 becomes "2024/3/5 14:30:00".
 				if(DBCore.ProviderType != ProviderType.SQLite)
-					return ((DateTime)fValue).ToString("yyyy/M/d"); // SQL-92 format recognized by JET
+					return ((DateTime)fValue).ToString("yyyy/M/d HH:mm:ss", CultureInfo.InvariantCulture); // SQL-92 format recognized by JET
 				else{
-					return ((DateTime)fValue).ToString("yyyy-MM-dd HH:mm:ss");
+					return ((DateTime)fValue).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -92,7 +93,8 @@ namespace DBML.Common
 				// GetAsSQLCriteria does not escape images again.
 				return System.Text.Encoding.ASCII.GetString(arrImage).Replace("'","''");
 			}
-			return fValue.ToString();
+			// numbers with a dot, whatever the culture's decimal separator
+			return Convert.ToString(fValue, CultureInfo.InvariantCulture);
 		}
 
 		public System.DateTime AsDateTime(){
@@ -210,8 +212,10 @@ namespace DBML.Common
 
 		public string GetAsSQLCriteria(){
 			string appquote = "";
-			// Values that are not numeric get quoted even when the type needs no quotes. A null
-			// value without a quoting type becomes "(name=)".
+			// A null value of any type becomes " (name IS NULL) ".
+			if(IsNull())
+				return string.Format(" ({0} IS NULL) ",this.name);
+			// Values that are not numeric get quoted even when the type needs no quotes.
 			bool quoted = needsSingleQuote() || (!IsNull() && !hasNumericValue());
 			if(quoted)
 				appquote="'";

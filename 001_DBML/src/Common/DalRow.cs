@@ -233,14 +233,15 @@ namespace DBML.Common
 				{
 					throw new Exception("Cannot update or delete a row whose primary key value is null.");
 				}
-				string pkFieldValue = PKFieldsSnapshot[pkField].ToString();
+				// the key as the field writes it into SQL, e.g. a date in the provider's form
+				string pkFieldValue = new DalField { dataType = this[pkField].dataType, fValue = PKFieldsSnapshot[pkField] }.AsString();
 				if (this[pkField].needsSingleQuote())
 				{
 					pkFieldValue = "'" + QuoteLiteral(pkFieldValue) + "'";
 				}
 				sb.Append(string.Format("({0}={1}) {2}", pkField,pkFieldValue,"AND"));
 			}
-			if (sb.Length > 0)
+			if (sb.Length > 1)
 			{
 				sb = sb.Remove(sb.Length-"AND".Length,"AND".Length);
 			}
@@ -562,7 +563,7 @@ namespace DBML.Common
 				object value = Common.Cache.CacheHelper.GetInstance().GetEntry(sql);
 				if (value != null)
 				{
-					fields = (DalField[])value;
+					InitFromHashtable((Hashtable)value);
 					IsValidRow = true;
 					return;
 				}
@@ -572,6 +573,11 @@ namespace DBML.Common
 				{
 					for (int i=0;i<dr.FieldCount;i++)
 					{
+						// a column the row does not define is left out
+						if (getIndexOfField(dr.GetName(i)) == -1)
+						{
+							continue;
+						}
 						if (!dr.IsDBNull(i))
 						{
 							doSet(dr.GetName(i),dr.GetValue(i));
@@ -586,7 +592,13 @@ namespace DBML.Common
 				if (IsValidRow)
 				{
 					ResetDirtyFlags();
-					Common.Cache.CacheHelper.GetInstance().AddEntry(sql,fields,tableName);
+					// the cache keeps the values, so no two rows share the same fields
+					Hashtable values = new Hashtable();
+					foreach (DalField field in fields)
+					{
+						values[field.name] = field.fValue;
+					}
+					Common.Cache.CacheHelper.GetInstance().AddEntry(sql,values,tableName);
 				}
 			}
 			finally
@@ -711,16 +723,24 @@ namespace DBML.Common
 					sb2.Append(","); 
 				} 
 			} 
-			// trim the tail ',' 
-			sb2 = sb2.Remove(sb2.Length-1,1); 
-			sb2.Append(")"); 
-			
-			// trim the tail ',' 
-			sb1 = sb1.Remove(sb1.Length-1,1);  
-			sb1.Append(") VALUES ");  
-			
-			// combine the statements 
-			sb1.Append(sb2.ToString()); 
+			// a row with no field set takes the table's defaults
+			if (sb2.Length == 1)
+			{
+				sb1 = sb1.Remove(sb1.Length-1,1).Append(" DEFAULT VALUES");
+			}
+			else
+			{
+				// trim the tail ',' 
+				sb2 = sb2.Remove(sb2.Length-1,1); 
+				sb2.Append(")"); 
+				
+				// trim the tail ',' 
+				sb1 = sb1.Remove(sb1.Length-1,1);  
+				sb1.Append(") VALUES ");  
+				
+				// combine the statements 
+				sb1.Append(sb2.ToString()); 
+			}
 
 			// when identity enabled
 			if (identityFieldName != "")

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 
 namespace DBML.Interface.Criteria
 {
@@ -46,24 +47,24 @@ namespace DBML.Interface.Criteria
 				
 				case DateTimeCriteriaMode.Between:
 					str=String.Format("{0} BETWEEN '{1}' AND '{2}'", fieldName
-						, value1.ToString("yyyy/M/d")
-						, value2.ToString("yyyy/M/d"));
+						, value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture)
+						, value2.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
 					break;
 				
 				case DateTimeCriteriaMode.NotThis:
-					str=String.Format("{0} != '{1}'", fieldName, value1.ToString("yyyy/M/d"));
+					str=String.Format("{0} != '{1}'", fieldName, value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
 					break;
 				
 				case DateTimeCriteriaMode.OnlyThis:
-					str=String.Format("{0} = '{1}'", fieldName, value1.ToString("yyyy/M/d"));
+					str=String.Format("{0} = '{1}'", fieldName, value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
 					break;
 				
 				case DateTimeCriteriaMode.ThisOrGreater:
-					str=String.Format("{0} >= '{1}'", fieldName, value1.ToString("yyyy/M/d"));
+					str=String.Format("{0} >= '{1}'", fieldName, value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
 					break;
 				
 				case DateTimeCriteriaMode.ThisOrLess:
-					str=String.Format("{0} <= '{1}'", fieldName, value1.ToString("yyyy/M/d"));
+					str=String.Format("{0} <= '{1}'", fieldName, value1.ToString("yyyy/M/d", CultureInfo.InvariantCulture));
 					break;
 				
 				case DateTimeCriteriaMode.Null:

@@ -82,7 +82,10 @@ namespace DBML.Common.Cache
 						sqlSet = new ArrayList();
 						depSql[dep] = sqlSet;
 					}
-					sqlSet.Add(key);
+					if (!sqlSet.Contains(key))
+					{
+						sqlSet.Add(key);
+					}
 				}
 			}
 
@@ -189,8 +192,14 @@ namespace DBML.Common.Cache
 		/// </summary>
 		public void Clear()
 		{
-			sqlValue.Clear();
-			depSql.Clear();
+			lock(depSql.SyncRoot)
+			{
+				lock(sqlValue.SyncRoot)
+				{
+					sqlValue.Clear();
+					depSql.Clear();
+				}
+			}
 
 			OnCacheResize(0);
 		}
@@ -203,44 +212,61 @@ namespace DBML.Common.Cache
 			// fix the total cache size firstly
 			if (sqlValueLimit != 0)
 			{
-				if (sqlValue.Count == sqlValueLimit)
+				lock(depSql.SyncRoot)
 				{
-					// create cached values always be 50% of total cache size.
-					al = new ArrayList();
-					int i=0;
-					foreach (string s in sqlValue.Keys)
+					lock(sqlValue.SyncRoot)
 					{
-						if (i%2 == 0)
+						if (sqlValue.Count >= sqlValueLimit)
 						{
-							al.Add(s);
+							// create cached values always be 50% of total cache size.
+							al = new ArrayList();
+							int i=0;
+							foreach (string s in sqlValue.Keys)
+							{
+								if (i%2 == 0)
+								{
+									al.Add(s);
+								}
+								i++;
+							}
+							foreach (Object o in al)
+							{
+								string s = (string)o;
+								sqlValue.Remove(s);
+								// and from the dependencies that list it
+								foreach (ArrayList sqlSet in depSql.Values)
+								{
+									sqlSet.Remove(s);
+								}
+							}
+							
+							// call listener
+							OnCacheResize(sqlValue.Count);
 						}
-						i++;
 					}
-					foreach (Object o in al)
-					{
-						string s = (string)o;
-						sqlValue.Remove(s);
-					}
-					
-					// call listener
-					OnCacheResize(sqlValue.Count);
 				}
 			}
 			
 			// fix the dependecy cache size secondly
 			if (depSqlLimit != 0)
 			{
-				foreach (string dep in depSql.Keys)
+				lock(depSql.SyncRoot)
 				{
-					ArrayList sqlSet = (ArrayList)depSql[dep];
-					if (sqlSet.Count == depSqlLimit)
+					lock(sqlValue.SyncRoot)
 					{
-						int i=0;
-						for (i=0;i<sqlSet.Count;i+=2)
+						foreach (string dep in depSql.Keys)
 						{
-							string s = (string)sqlSet[i];
-							sqlValue.Remove(s);
-							sqlSet.Remove(s);
+							ArrayList sqlSet = (ArrayList)depSql[dep];
+							if (sqlSet.Count >= depSqlLimit)
+							{
+								int i=0;
+								for (i=0;i<sqlSet.Count;i+=2)
+								{
+									string s = (string)sqlSet[i];
+									sqlValue.Remove(s);
+									sqlSet.Remove(s);
+								}
+							}
 						}
 					}
 				}

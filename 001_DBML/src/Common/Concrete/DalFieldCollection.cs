@@ -55,10 +55,12 @@ namespace DBML.Common.Concrete
             if (obj is DalFieldCollection == false)
                 return false;
             DalFieldCollection fc = (DalFieldCollection)obj;
+            if (fc.Count != this.Count)
+                return false;
 
             foreach (string key in this.innerFields.Keys)
             {
-                if (Object.Equals(fc.GetField(key).fValue, ((DalField)this.innerFields[key]).fValue) == false)
+                if (fc.GetField(key) == null || Object.Equals(fc.GetField(key).fValue, ((DalField)this.innerFields[key]).fValue) == false)
                     return false;
             }
             return true;
@@ -67,7 +69,11 @@ namespace DBML.Common.Concrete
 
         public override int GetHashCode()
         {
-            return this.innerFields.GetHashCode();
+            // from the names and values that Equals compares
+            int hash = 0;
+            foreach (DalField fld in this.innerFields.Values)
+                hash ^= fld.name.GetHashCode() ^ (fld.fValue == null ? 0 : fld.fValue.GetHashCode());
+            return hash;
         }
 
         public DalFieldCollection Clone()
@@ -75,12 +81,14 @@ namespace DBML.Common.Concrete
             System.Collections.Hashtable ht = (System.Collections.Hashtable)this.innerFields.Clone();
             DalFieldCollection clonedFc = new DalFieldCollection();
             clonedFc.innerFields = ht;
+            clonedFc.onlyFieldKey = this.onlyFieldKey;
             return clonedFc;
         }
 
         public void CopyTo(DalFieldCollection fc)
         {
             fc.innerFields = (System.Collections.Hashtable)this.innerFields.Clone();
+            fc.onlyFieldKey = this.onlyFieldKey;
         }
 
         /// <summary>
@@ -91,11 +99,11 @@ namespace DBML.Common.Concrete
             StringBuilder sbRetVal = new StringBuilder("(");
             foreach (string name in this.innerFields.Keys)
             {
-                sbRetVal.Append(String.Format("({0}=", name));
+                sbRetVal.Append(String.Format("({0}", name));
                 DalField fld = (DalField)this.innerFields[name];
                 if (fld.IsNull())
                 {
-                    sbRetVal.Append("NULL");
+                    sbRetVal.Append(" IS NULL");
                 }
                 else
                 {
@@ -108,11 +116,12 @@ namespace DBML.Common.Concrete
                         if (value != null)
                             value = value.Replace("'", "''");
                     }
-                    sbRetVal.Append(quote + value + quote);
+                    sbRetVal.Append("=" + quote + value + quote);
                 }
                 sbRetVal.Append(") AND ");
             }
-            sbRetVal = sbRetVal.Remove(sbRetVal.Length - "AND ".Length, "AND ".Length);
+            if (this.innerFields.Count > 0)
+                sbRetVal = sbRetVal.Remove(sbRetVal.Length - "AND ".Length, "AND ".Length);
             sbRetVal.Append(")");
             return sbRetVal.ToString();
         }

@@ -1,5 +1,5 @@
 using System;
-
+using System.Globalization;
 
 
 namespace DBML.Common.Criteria
@@ -66,7 +66,8 @@ namespace DBML.Common.Criteria
                     sqlClause = string.Format("NOT({0} IS NULL)", this.fieldName);
                     break;
                 case IntCriteriaMode.ThisList:
-                    sqlClause = string.Format("{0} IN ({1})", this.fieldName, this.valueList);
+                    // the list goes into SQL as the numbers parsed from it, never as its text
+                    sqlClause = string.Format("{0} IN ({1})", this.fieldName, string.Join(",", Array.ConvertAll(this.valueList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries), v => long.Parse(v, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture))));
                     break;
             }
             return sqlClause;

@@ -51,7 +51,7 @@ namespace DBML.Common.Criteria
 			}
 
             string selCols = "*";
-            if (fields != null)
+            if (fields != null && fields.Count > 0)
             {
                 selCols = "";
                 foreach (string fld in fields)

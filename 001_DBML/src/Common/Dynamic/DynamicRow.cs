@@ -57,10 +57,15 @@ namespace DBML.Common.Dynamic
         /// </summary>
         public DynamicRow(DataTable table, DataRow dr)
         {
+            this.tableName = table.TableName;
             InitFields(dr.ItemArray.Length);
             for (int i = 0; i < dr.ItemArray.Length; i++)
             {
                 DefineField(i, table.Columns[i].ColumnName, DataRowHelper.GetInstance().NativeTypeToFieldType(table.Columns[i].DataType), table.Columns[i].DefaultValue, !table.Columns[i].AllowDBNull);
+            }
+            foreach (DataColumn pk in table.PrimaryKey)
+            {
+                DefinePKField(pk.ColumnName);
             }
             InitFromRow(dr);
         }
@@ -89,7 +94,7 @@ namespace DBML.Common.Dynamic
             }
             else
             {
-                return GetRows(targetTable, targetKey + "=" + key.ToString(), new DynamicRowCollection(targetTable)) as DynamicRowCollection;
+                return GetRows(targetTable, targetKey + "=" + Convert.ToString(key, System.Globalization.CultureInfo.InvariantCulture), new DynamicRowCollection(targetTable)) as DynamicRowCollection;
             }
         }
 

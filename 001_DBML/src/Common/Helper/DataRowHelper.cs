@@ -63,7 +63,7 @@ namespace DBML.Common.Helper
 			else if (dType == enumDataType.LONG)
 				return typeof(long);
 			else if (dType == enumDataType.OBJECT)
-				return typeof(int);
+				return typeof(object);
 			else if (dType == enumDataType.STRING)
 				return typeof(string);
 			else
