@@ -60,7 +60,7 @@ namespace DCRF.Interface.Collection
             ListEntry e;
             for (e = head; e != null; e = e.next)
             {
-                if (e.key == key)
+                if (e.key.Equals(key))
                 {
                     break;
                 }

@@ -2,6 +2,8 @@ using System;
 using DCRF.Interface.Core;
 using System.Collections;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace DCRF.Interface.Collection
@@ -141,7 +143,7 @@ namespace DCRF.Interface.Collection
             {
                 //如果type为null的话，
                 //就不检查了.
-                if (type != initialValue.GetType())
+                if (!type.IsInstanceOfType(initialValue))
                 {
                     throw new Exception("Initial value of " + key + 
                         " does not match to specified type " + type.ToString());
@@ -193,6 +195,7 @@ namespace DCRF.Interface.Collection
         {
             MemoryStream buffer = new MemoryStream(Convert.FromBase64String(data));
             BinaryFormatter fmt = new BinaryFormatter();
+            fmt.Binder = new PropertyDataBinder();
             properties = fmt.Deserialize(buffer) as Hashtable;
         }
 
@@ -235,6 +238,28 @@ namespace DCRF.Interface.Collection
                 return ((opk.Tag == Tag) && (opk.Key == Key));
             }
             return false;
+        }
+    }
+
+    /// <summary>
+    /// Lets ImportData build only what ExportData writes: the Hashtable of PropertyKey to Tuple and
+    /// the Type held in each Tuple. Primitive, string, DateTime and decimal values and their arrays
+    /// need no binding; values of any other type are refused.
+    /// </summary>
+    class PropertyDataBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            string asm = new AssemblyName(assemblyName).Name;
+            foreach (Type t in new Type[] { typeof(Hashtable), typeof(PropertyKey), typeof(Tuple) })
+            {
+                if (t.FullName == typeName && t.Assembly.GetName().Name == asm)
+                    return t;
+            }
+            // A Type is written as a UnitySerializationHolder.
+            if (typeName == "System.UnitySerializationHolder" && asm == typeof(object).Assembly.GetName().Name)
+                return typeof(object).Assembly.GetType(typeName);
+            throw new SerializationException("Property data may not hold type " + typeName);
         }
     }
 }

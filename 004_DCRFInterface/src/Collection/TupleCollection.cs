@@ -80,7 +80,7 @@ namespace DCRF.Interface.Collection
                 {
                     throw new Exception("Cannot add a tuple which does not belong to this collection.");
                 }
-                if (!t.Identifier.StartsWith(this.Identifier))
+                if (t.Identifier != this.Identifier && !t.Identifier.StartsWith(this.Identifier + "."))
                 {
                     throw new Exception("Cannot add a tuple which does not belong to this collection.");
                 }

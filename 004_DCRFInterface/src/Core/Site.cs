@@ -169,19 +169,21 @@ namespace DCRF.Interface.Core
             }
 
             comp = this.ComponentBroker.LoadComponent(handle);
-            // The caller's handle replaces the loaded component's handle, so later lookups by this
-            // object find it through RuntimeHandle.
-            comp.ComponentInfo.ComponentHandle = handle;
-            DCRFHelper.GetInstance().SetComponentRuntimeHandle(comp.ComponentInfo.ComponentHandle, comp);
 
             // Two platforms conflict only when both are non-neutral and differ.
             if (Platform != PlatformType.Neutral && comp.Platform != PlatformType.Neutral)
             {
                 if (Platform != comp.Platform)
                 {
+                    ComponentBroker.DisposeComponent(comp);
                     throw new Exception("Cannot add a component from an incompatible paltform");
                 }
             }
+
+            // The caller's handle replaces the loaded component's handle, so later lookups by this
+            // object find it through RuntimeHandle.
+            comp.ComponentInfo.ComponentHandle = handle;
+            DCRFHelper.GetInstance().SetComponentRuntimeHandle(comp.ComponentInfo.ComponentHandle, comp);
 
             if (this.ComponentLoaded != null)
             {
@@ -217,9 +219,9 @@ namespace DCRF.Interface.Core
             }
             catch (Exception ex)
             {
-                // The exception is swallowed unless a handler asks to rethrow. If there is no
-                // handler, a failed init still leaves the component sited.
-                bool retrow = false;
+                // With no handler the exception is rethrown; a handler may swallow it, which leaves
+                // the component sited. A rethrown failure first deletes the component.
+                bool retrow = ExceptionOccured == null;
                 if (ExceptionOccured != null)
                 {
                     try
@@ -235,7 +237,10 @@ namespace DCRF.Interface.Core
                 }
 
                 if (retrow)
+                {
+                    this.deleteComponent(comp, handle);
                     throw ex;
+                }
             }
 
 
@@ -247,6 +252,8 @@ namespace DCRF.Interface.Core
             // The component is removed and unsited before ComponentDeleted fires, and the broker
             // disposes of it last.
             this.sitedComponentsInfo.DeleteComponent(comp);
+            DCRFHelper.GetInstance().SetComponentRuntimeHandle(handle, null);
+            DCRFHelper.GetInstance().SetComponentRuntimeHandle(comp.ComponentInfo.ComponentHandle, null);
             comp.Site = null;
 
             if (this.ComponentDeleted != null)
@@ -273,6 +280,8 @@ namespace DCRF.Interface.Core
                 }
             }
 
+            if (component == null)
+                throw new Exception("Cannot find component to delete");
             this.deleteComponent(component, handle);
         }
 
@@ -360,7 +369,18 @@ namespace DCRF.Interface.Core
                 object[] argsRequested = data[2] as object[];
                 // The captured handle, serviceName, args and comp are used here, not the unpacked
                 // data values, which hold the same references.
-                object retValue = this.innerProcessRequest(handle, serviceName, args, comp);
+                object retValue = null;
+                try
+                {
+                    retValue = this.innerProcessRequest(handle, serviceName, args, comp);
+                }
+                catch
+                {
+                    // With no handler there is no caller to rethrow to on this thread, so the
+                    // callback gets null.
+                    if (ExceptionOccured != null)
+                        throw;
+                }
                 RequestCallbackDelegate delg = argsToPass[3] as RequestCallbackDelegate;
                 object originalTag = argsToPass[4];
                 delg(this, requestedComponent, originalTag, retValue);
@@ -396,9 +416,11 @@ namespace DCRF.Interface.Core
 
         protected virtual object innerProcessRequest(CID handle, string serviceName, object[] args, IComponent comp)
         {
-            // This indexer requires the handle to be registered in this site. A component found
-            // only through a parent site is not in this table.
-            this.sitedComponentsInfo[handle].LastOperationTime = DateTime.Now;
+            // The component's own site holds its info; a component found through a parent site is
+            // not in this site's table.
+            Site owner = comp.Site as Site;
+            if (owner != null)
+                owner.GetSitedComponentInfo(comp).LastOperationTime = DateTime.Now;
             if (PreComponentCall != null)
             {
                 bool handled = false;
@@ -419,9 +441,9 @@ namespace DCRF.Interface.Core
             }
             catch (Exception ex)
             {
-                // If the exception is handled and not rethrown, the call returns null and
-                // PostComponentCall still runs.
-                bool retrow = false;
+                // With no handler the exception is rethrown. If a handler does not ask to rethrow,
+                // the call returns null and PostComponentCall still runs.
+                bool retrow = ExceptionOccured == null;
                 if (ExceptionOccured != null)
                 {
                     try

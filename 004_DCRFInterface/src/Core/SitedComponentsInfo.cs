@@ -31,6 +31,7 @@ namespace DCRF.Interface.Core
 		public void SetComponentKey(CID cid, string key)
 		{
 			componentKeys.Add(key, cid);
+			components[cid].Key = key;
 		}
 		
 		/// <summary>

@@ -61,6 +61,7 @@ namespace DCRF.Server.Core
 
             // Resolves referenced assemblies from the folders recorded below, because LoadFile
             // gives no probing path for them.
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(CurrentDomain_AssemblyResolve);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 
 
@@ -70,7 +71,7 @@ namespace DCRF.Server.Core
             {
                 AssemblyName an = names[i];
                 // Framework assemblies resolve by the normal probing and are not mapped.
-                if (an.Name.ToLower() == "mscorlib" || an.Name.StartsWith("System.")) continue;
+                if (an.Name.ToLower() == "mscorlib" || an.Name == "System" || an.Name.StartsWith("System.")) continue;
 
                 string fullName = an.FullName;
                 // Maps each reference's full name to this folder in AppDomain data. A later load

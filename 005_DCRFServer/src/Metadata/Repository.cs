@@ -91,7 +91,7 @@ namespace DCRF.Server.Metadata
                 string shortName = assName.Name;
                 // Framework and DCRF assemblies are skipped because they are not copied with the
                 // component.
-                if (shortName.StartsWith("System.") || shortName.StartsWith("DCRF.") || shortName == "mscorlib") continue;
+                if (shortName == "System" || shortName.StartsWith("System.") || shortName.StartsWith("DCRF.") || shortName == "mscorlib") continue;
 
                 string fileName = shortName + ".dll";
 
@@ -189,14 +189,16 @@ namespace DCRF.Server.Metadata
         public void Load()
         {
             // Throws if Folder/dcrf.xml does not exist.
-            StreamReader sw = new StreamReader(Path.Combine(Folder, "dcrf.xml"));
-            XmlSerializer s = new XmlSerializer(typeof(Repository));
-            Repository temp = s.Deserialize(sw) as Repository;
-            sw.Close();
+            Repository temp;
+            using (StreamReader sw = new StreamReader(Path.Combine(Folder, "dcrf.xml")))
+            {
+                XmlSerializer s = new XmlSerializer(typeof(Repository));
+                temp = s.Deserialize(sw) as Repository;
+            }
 
-            // The deserializer fills temp through the Components setter. The descriptors therefore
-            // reference temp, whose Folder is the constructor default.
-            this.components = temp.components;
+            // The deserializer fills temp, whose Folder is the constructor default, through the
+            // Components setter, so the descriptors are attached to this repository again here.
+            this.Components = temp.components;
         }
         public Repository()
 		{
