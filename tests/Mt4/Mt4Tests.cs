@@ -89,6 +89,15 @@ namespace Tests.Mt4
             Assert.Equal("10000", quant.Manager("GetAccountManagerId").ProcessRequest("GetAccountInfo", account, AccountInfoMode.Balance, null));
         }
 
+        [Fact]
+        public void ReplyLeftFromAnEarlierRunIsSkippedAndLaterRepliesAreRead()
+        {
+            File.Create(Path.Combine(dir, "experts/files/qs/done/done." + Guid.NewGuid() + ".True.qscmd")).Close();
+            Thread.Sleep(300); // the watcher has taken it by now
+
+            Assert.Equal("1001", Open(OrderType.MarketLong).ExternalKey);
+        }
+
         [Theory]
         [InlineData(OrderType.MarketLong, 1.2520, 1.2490, 1.2470, 1.2490)]
         [InlineData(OrderType.MarketShort, 1.2480, 1.2510, 1.2532, 1.2512)]

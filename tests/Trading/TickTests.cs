@@ -54,6 +54,31 @@ namespace Tests.Trading
         }
 
         [Fact]
+        public void SourceWithoutFilesIsInactiveAndGivesNoTick()
+        {
+            Quant q = new Quant();
+            IBlock source = Quant.Inner(q.Manager("GetTickServerId"))[q.AddSource("TickFileSource", "EURUSD", "Folders")];
+
+            source.ProcessRequest("Reset");
+
+            Assert.Null(source.ProcessRequest("GetNextTick"));
+            Assert.False((bool)source.ProcessRequest("IsActive"));
+        }
+
+        [Fact]
+        public void DeletingTheLastSourceAfterItsTurnLeavesTheOthersTicking()
+        {
+            Quant q = new Quant();
+            q.AddSource("TickFileSource", "EURUSD", "Folders", Quant.TickFolder("EURUSD_20120305", 1.1, 1.2));
+            Guid gbp = q.AddSource("TickFileSource", "GBPUSD", "Folders", Quant.TickFolder("GBPUSD_20120305", 1.5, 1.6));
+            Assert.Equal(4, q.Run()["Tick Count"]); // the last turn was the GBPUSD source's
+
+            q.Manager("GetTickServerId").ProcessRequest("DeleteSource", gbp);
+
+            Assert.Equal(2, q.Run()["Tick Count"]);
+        }
+
+        [Fact]
         public void MT4SourceDeliversTheTerminalsQuotesThroughTheTickManager()
         {
             string quotes = Path.GetTempFileName();

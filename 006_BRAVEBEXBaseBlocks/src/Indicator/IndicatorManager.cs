@@ -22,9 +22,9 @@ namespace BRAVEBEX.BaseBlocks.Indicator
         #region Private Variables
 
         Dictionary<Guid, Int32> refCounter = new Dictionary<Guid, Int32>();
-        Dictionary<Int32, Guid> indFinder = new Dictionary<Int32, Guid>();
+        Dictionary<String, Guid> indFinder = new Dictionary<String, Guid>();
         Dictionary<Guid, String> lastTickStamps = new Dictionary<Guid, String>();
-        Dictionary<Guid, Int32> hashValues = new Dictionary<Guid, int>();
+        Dictionary<Guid, String> hashValues = new Dictionary<Guid, String>();
 
         Dictionary<String, List<Guid>> indMapping = new Dictionary<String, List<Guid>>();
 
@@ -43,18 +43,17 @@ namespace BRAVEBEX.BaseBlocks.Indicator
         #region Private Methods
 
         /// <summary>
-        /// The key is a string hash of type, arguments and instruments concatenated, so two
-        /// different requests can collide, and argument boundaries are not marked ("1","23" and
-        /// "12","3" give the same key).
+        /// The key is the text of type, arguments and instruments itself, each argument and
+        /// instrument marked off by its own separator, so "1","23" and "12","3" give different keys.
         /// </summary>
-        private Int32 getHash(String type, Object[] args, String[] instruments)
+        private String getHash(String type, Object[] args, String[] instruments)
         {
             StringBuilder builder = new StringBuilder(type);
             foreach (Object item in args)
-                builder.Append(item);
+                builder.Append('\0').Append(item);
             foreach (String item in instruments)
-                builder.Append(item);
-            return builder.ToString().GetHashCode();
+                builder.Append('\u0001').Append(item);
+            return builder.ToString();
         }
 
         private void registerInstrument(String instrument, Guid indId)
@@ -73,7 +72,7 @@ namespace BRAVEBEX.BaseBlocks.Indicator
         [BlockService]
         public Guid GetIndicatorReference(CID bid, Object[] args, String[] instruments)
         {
-            Int32 hash = getHash(bid.ToString(), args, instruments);
+            String hash = getHash(bid.ToString(), args, instruments);
 
             if (indFinder.ContainsKey(hash))
             {
@@ -190,7 +189,7 @@ namespace BRAVEBEX.BaseBlocks.Indicator
                 // At zero the indicator leaves every lookup and its inner block is deleted.
                 if (refCounter[id] == 0)
                 {
-                    Int32 hash = hashValues[id];
+                    String hash = hashValues[id];
                     refCounter.Remove(id);
                     indFinder.Remove(hash);
 

@@ -210,7 +210,10 @@ namespace BRAVEBEX.BaseBlocks.PositionDB
         {
             // generate the order id (pos id)
             order.Id = Guid.NewGuid();
-            this.pendingFillOrders.Add(order.Id, order);
+            lock (this.pendingFillOrders)
+            {
+                this.pendingFillOrders.Add(order.Id, order);
+            }
 
             // now send the order over, receiption will be credited
             // to this position

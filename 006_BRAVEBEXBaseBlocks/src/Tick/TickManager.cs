@@ -33,6 +33,10 @@ namespace BRAVEBEX.BaseBlocks.Tick
         #region Private Variables
 
         Dictionary<Guid, Boolean> sourceStatus = new Dictionary<Guid, Boolean>();
+        /// <summary>
+        /// Locked, with sourceStatus and activeIndex, while a source is added or deleted and while
+        /// the tick thread picks a source and reads its tick.
+        /// </summary>
         List<Guid> sourceList = new List<Guid>();
 
         /// <summary>
@@ -59,8 +63,11 @@ namespace BRAVEBEX.BaseBlocks.Tick
         public Guid AddSource(CID blockId)
         {
             Guid sourceId = innerWeb.AddBlock(blockId);
-            sourceList.Add(sourceId);
-            sourceStatus.Add(sourceId, true);
+            lock (sourceList)
+            {
+                sourceList.Add(sourceId);
+                sourceStatus.Add(sourceId, true);
+            }
 
             return sourceId;
         }
@@ -68,25 +75,32 @@ namespace BRAVEBEX.BaseBlocks.Tick
         [BlockService]
         public void DeleteSource(Guid id)
         {
-            innerWeb.DeleteBlock(id);
-
-            // Keeps the active source current when the list shifts; if the active source itself
-            // was removed the index now names the one after it.
-            if (activeIndex != -1)
+            lock (sourceList)
             {
-                Guid activeSource = sourceList[activeIndex];
-                sourceList.Remove(id);
-                sourceStatus.Remove(id);
+                innerWeb.DeleteBlock(id);
 
-                if (sourceList.Contains(activeSource)) //if it got deleted, activateIndex now points to next source, which is what we want
+                // Keeps the active source current when the list shifts; if the active source itself
+                // was removed the index steps back one, so the next advance names the one after it.
+                if (activeIndex != -1)
                 {
-                    activeIndex = sourceList.IndexOf(activeSource); //reseting activeIndex to point to next source in line
+                    Guid activeSource = sourceList[activeIndex];
+                    sourceList.Remove(id);
+                    sourceStatus.Remove(id);
+
+                    if (sourceList.Contains(activeSource))
+                    {
+                        activeIndex = sourceList.IndexOf(activeSource); //reseting activeIndex to point to next source in line
+                    }
+                    else
+                    {
+                        activeIndex--; //it got deleted: the next advance goes to the source after it
+                    }
                 }
-            }
-            else
-            {
-                sourceList.Remove(id);
-                sourceStatus.Remove(id);
+                else
+                {
+                    sourceList.Remove(id);
+                    sourceStatus.Remove(id);
+                }
             }
         }
 
@@ -131,28 +145,38 @@ namespace BRAVEBEX.BaseBlocks.Tick
                     Thread.Sleep(100);
                 }
 
-                // Sources take turns, one tick each; with no active source left the thread ends.
-                Guid id = moveToNextActiveSource();
-                if (id == Guid.Empty)
+                // Each step, picking a source and reading its tick, holds the lock, so a source is not
+                // added or deleted under it.
+                Guid id;
+                Object tick;
+                lock (sourceList)
                 {
-                    threadRunning = false;
-                    continue;
-                }
+                    // Sources take turns, one tick each; with no active source left the thread ends.
+                    id = moveToNextActiveSource();
+                    if (id == Guid.Empty)
+                    {
+                        threadRunning = false;
+                        continue;
+                    }
 
-                Object tick = innerWeb[id].ProcessRequest("GetNextTick");
+                    tick = innerWeb[id].ProcessRequest("GetNextTick");
+                }
 
                 // A source that gives no tick hands over to the next, until Reset ends the thread;
                 // no tick is raised if all run dry.
                 while (tick == null && threadRunning)
                 {
-                    id = moveToNextActiveSource();
-                    if (id == Guid.Empty)
+                    lock (sourceList)
                     {
-                        threadRunning = false;
-                        break;
-                    }
+                        id = moveToNextActiveSource();
+                        if (id == Guid.Empty)
+                        {
+                            threadRunning = false;
+                            break;
+                        }
 
-                    tick = innerWeb[id].ProcessRequest("GetNextTick");
+                        tick = innerWeb[id].ProcessRequest("GetNextTick");
+                    }
 
                 }
 
@@ -252,6 +276,9 @@ namespace BRAVEBEX.BaseBlocks.Tick
 
             tickThread = new Thread(new ThreadStart(tickProcessor));
             tickThread.Name = "TickManagerThread";
+            // A background thread, so a manager reset but stopped or never started does not keep
+            // the program alive.
+            tickThread.IsBackground = true;
             
             threadRunning = true;
 

@@ -23,7 +23,8 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
     public class MT4Account : AccountBase
     {
         private Boolean isStopped = false;
-        private Dictionary<String, UpdateItem> pendingUpdates = new Dictionary<string, UpdateItem>();
+        // Filled by service calls while the watcher thread reads and removes its entries.
+        private ConcurrentDictionary<String, UpdateItem> pendingUpdates = new ConcurrentDictionary<string, UpdateItem>();
         // Filled by the watcher thread while GetAccountInfo reads it.
         private ConcurrentDictionary<String, String> accountInfoCache = new ConcurrentDictionary<string, string>();
 
@@ -118,9 +119,14 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                     {
                         #region Process Position values
 
-                        // The first token is the id given when the command was written; a reply
-                        // with no pending entry throws here.
-                        UpdateItem info = pendingUpdates[action];
+                        // The first token is the id given when the command was written; its entry is
+                        // taken out, and a reply with no pending entry (e.g. left from an earlier run)
+                        // is skipped.
+                        UpdateItem info;
+                        if (!pendingUpdates.TryRemove(action, out info))
+                        {
+                            continue;
+                        }
 
                         String result = file.Substring(firstIndex + 1);
                         result = result.Replace(".qscmd", "");
@@ -271,7 +277,7 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                 order.ExpirationTimeStamp, order.AllowedSlippage, order.Comments);
 
             // Registered under the new id so the reply file can be matched back to this order.
-            pendingUpdates.Add(id, info);
+            pendingUpdates[id] = info;
 
             createCommandFile(template);
         }
@@ -335,7 +341,7 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                     info.Type = updateType;
                     info.PosId = posId;
 
-                    pendingUpdates.Add(id, info);
+                    pendingUpdates[id] = info;
 
                     createCommandFile(template);
                 }
@@ -351,9 +357,9 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
                 // These five values are read straight from a five-line file, in order: balance,
                 // credit, equity, profit, free margin.
                 String accountInfoFile = Path.Combine(resultFilesPath, "AccountInfo.txt");
-                String[] accountInfo = File.ReadAllLines(accountInfoFile);
+                String[] accountInfo = new String[0];
                 int tries = 0;
-                // Retries until the file has exactly five lines, about 12 reads 10 ms apart, then
+                // Retries until the file has exactly five lines, about 11 reads 10 ms apart, then
                 // gives null.
                 while (accountInfo.Length != 5)
                 {
@@ -365,7 +371,14 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
 
                     Thread.Sleep(10);
 
-                    accountInfo = File.ReadAllLines(accountInfoFile);
+                    try
+                    {
+                        accountInfo = File.ReadAllLines(accountInfoFile);
+                    }
+                    catch (IOException)
+                    {
+                        // The terminal has the file open or has not written it yet: read again.
+                    }
                     tries++;
                 }
 

@@ -15,6 +15,8 @@ namespace BRAVEBEX.BaseBlocks.Indicator.Impl
         Guid barList = Guid.Empty;
         double[] priceHistory = null;
         int currentIndex = -1;
+        int barCount = 0;
+        long barTimeStamp = 0;
         double currentAverage = 0;
 
         public MovingAverage(Guid id, IContainerBlockWeb parent) : base(id, parent)
@@ -67,30 +69,37 @@ namespace BRAVEBEX.BaseBlocks.Indicator.Impl
             // The average is fed from a Bid bar list at this timeFrame, for the same instruments.
             barList = (Guid)Connectors["GetIndicatorReference"].ProcessRequest(CID.New("BarList"), arg, instruments);
 
-            // Ring buffer with one slot per period. A negative period throws here, and a period of
-            // zero makes ProcessTick index out of range.
+            // Ring buffer with one slot per bar of the period. A negative period throws here, and a
+            // period of zero makes ProcessTick index out of range.
             priceHistory = new double[period];
         }
 
         [BlockService]
         public override void ProcessTick(TickData tick)
         {
-            // currentIndex wraps from period-1 back to 0, so each tick overwrites the oldest slot.
-            currentIndex++;
+            // A new bar, as BarList starts one once timeFrame minutes have passed since the current
+            // bar opened, takes the next slot: currentIndex wraps from period-1 back to 0, so each
+            // new bar overwrites the oldest slot, and later ticks of the bar overwrite its own.
+            if (currentIndex == -1 || new TimeSpan(tick.TimeStamp - barTimeStamp).TotalMinutes >= timeFrame)
+            {
+                barTimeStamp = tick.TimeStamp;
+                barCount++;
+                currentIndex++;
 
-            if (currentIndex >= period)
-                currentIndex = 0;
+                if (currentIndex >= period)
+                    currentIndex = 0;
+            }
 
             double value = (double)Connectors["GetIndicatorValue"].ProcessRequest(barList, 0, applyTo);
             priceHistory[currentIndex] = value;
 
-            // Unfilled slots still hold 0, which pulls the early average low. With period 4 and
-            // one value of 1.2, the result is 0.3.
+            // Unfilled slots still hold 0, so the sum is divided by the bars seen, at most period.
+            // With period 4 and one value of 1.2, the result is 1.2.
             currentAverage = 0;
             foreach (double price in priceHistory)
                 currentAverage += price;
 
-            currentAverage /= period;
+            currentAverage /= Math.Min(barCount, period);
         }
 
         [BlockService]

@@ -207,7 +207,9 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
             if (text == null)
             {
                 this.eof = true;
-                // An exhausted file recurses once to open the next file and read its first line.
+                // An exhausted file is closed, then recurses once to open the next file and read its
+                // first line.
+                this.reader.Close();
                 return this.GetNextTick();
             }
 
@@ -225,8 +227,8 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
         public bool IsActive()
         {
             // After the last file activeIndex equals files.Count with eof set, which ends the
-            // stream.
-            if (this.eof && this.activeIndex == this.files.Count) 
+            // stream; a source without files is never active.
+            if (this.files.Count == 0 || (this.eof && this.activeIndex == this.files.Count))
                 return false;
             if (!this.isValid)
                 return false;
