@@ -277,7 +277,7 @@ namespace BRAVEBEX.BaseBlocks.Tick
             tickThread = new Thread(new ThreadStart(tickProcessor));
             tickThread.Name = "TickManagerThread";
             // A background thread, so a manager reset but stopped or never started does not keep
-            // the program alive.
+            // the program alive; the Status stat leaves the Background flag out.
             tickThread.IsBackground = true;
             
             threadRunning = true;
@@ -294,7 +294,7 @@ namespace BRAVEBEX.BaseBlocks.Tick
             Hashtable result = new Hashtable();
             if (level == StatLevel.Critical)
             {
-                result.Add("Status", tickThread == null ? "Not Started" : tickThread.ThreadState.ToString());
+                result.Add("Status", tickThread == null ? "Not Started" : (tickThread.ThreadState & ~ThreadState.Background).ToString());
                 result.Add("Source Count", sourceList.Count);
                 result.Add("Tick Count", tickCount);
 
