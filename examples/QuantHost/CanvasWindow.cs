@@ -42,15 +42,16 @@ namespace QuantHost
             });
             window.uiThread.Start();
             shown.WaitOne();
-            window.Bind(boss);
+            Bind(boss, window.form);
             return window;
         }
 
         /// <summary>
         /// QuantBoss has no id service for its two GeneralManagers: each is the block whose inner
-        /// web has that name. The MovingAverage is the one in the indicator manager's web.
+        /// web has that name. The MovingAverage is the one in the indicator manager's web; the
+        /// canvas' list goes into the container.
         /// </summary>
-        private void Bind(IBlock boss)
+        public static void Bind(IBlock boss, Control container)
         {
             IBlockWeb bossWeb = Program.InnerWeb(boss);
             IBlockWeb visualizerWeb = null, canvasWeb = null;
@@ -64,7 +65,7 @@ namespace QuantHost
             Guid ma = indicatorWeb.BlockHandles.Find(delegate(Guid id) { return indicatorWeb[id] is MovingAverage; });
 
             Guid canvas = canvasWeb.AddBlock(CID.New("TextListCanvas"));
-            canvasWeb[canvas]["ContainerWinControl"].AttachValue(form);
+            canvasWeb[canvas]["ContainerWinControl"].AttachValue(container);
             Guid visualizer = visualizerWeb.AddBlock(CID.New("NumberVisualizer"));
             visualizerWeb[visualizer]["TargetCanvas"].AttachValue(canvas);
             visualizerWeb[visualizer]["DataSource"].AttachEndPoint(ma, "GetIndicatorValue");

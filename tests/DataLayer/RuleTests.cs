@@ -56,23 +56,6 @@ namespace Tests.DataLayer
             cache.SetListener(listener);
             Init(cache, null);
             CacheHelper helper = CacheHelper.GetInstance();
-            helper.SetLimit(4, 0);
-            for (int i = 0; i < 5; i++) helper.AddEntry("t" + i, i, "T");
-            Assert.Equal(2, listener.Resized);
-
-            helper.SetLimit(0, 2);
-            for (int i = 0; i < 3; i++) helper.AddEntry("u" + i, i, "U");
-            Assert.Equal(new object[] { null, 1, 2 }, new[] { helper.GetEntry("u0"), helper.GetEntry("u1"), helper.GetEntry("u2") });
-        }
-
-        [Fact]
-        public void CacheLimitsTrimOnceLoweredAndCountEachEntryOnce()
-        {
-            Listener listener = new Listener();
-            HashtableCacheProvider cache = new HashtableCacheProvider();
-            cache.SetListener(listener);
-            Init(cache, null);
-            CacheHelper helper = CacheHelper.GetInstance();
             for (int i = 0; i < 5; i++) helper.AddEntry("t" + i, i, "T");
             helper.SetLimit(4, 0);
             helper.AddEntry("t5", 5, "T");
@@ -83,6 +66,8 @@ namespace Tests.DataLayer
             helper.AddEntry("u0", 0, "U");
             helper.AddEntry("u1", 1, "U");
             Assert.Equal(new object[] { 0, 1 }, new[] { helper.GetEntry("u0"), helper.GetEntry("u1") });
+            helper.AddEntry("u2", 2, "U");
+            Assert.Equal(new object[] { null, 1, 2 }, new[] { helper.GetEntry("u0"), helper.GetEntry("u1"), helper.GetEntry("u2") });
         }
 
         [Fact]

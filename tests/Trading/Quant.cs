@@ -4,29 +4,15 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
-using BRAVEBEX.BaseBlocks.Account;
-using BRAVEBEX.BaseBlocks.Account.Impl;
-using BRAVEBEX.BaseBlocks.Boss;
-using BRAVEBEX.BaseBlocks.Canvas;
 using BRAVEBEX.BaseBlocks.Common;
-using BRAVEBEX.BaseBlocks.Indicator;
-using BRAVEBEX.BaseBlocks.Indicator.Impl;
-using BRAVEBEX.BaseBlocks.Position;
-using BRAVEBEX.BaseBlocks.Position.Impl;
-using BRAVEBEX.BaseBlocks.Rule;
-using BRAVEBEX.BaseBlocks.Rule.Impl;
-using BRAVEBEX.BaseBlocks.Tick;
-using BRAVEBEX.BaseBlocks.Tick.Impl;
-using BRAVEBEX.BaseBlocks.Visualizer;
-using DCRF.Common.Core;
 using DCRF.Common.Interface;
-using DCRF.Common.Kernel.Core;
 using DCRF.Common.Primitive;
+using QuantHost;
 
 namespace Tests.Trading
 {
     /// <summary>
-    /// QuantBoss in a top web, wired by the host's part as the QuantHost example does it.
+    /// QuantBoss in a top web, wired by the host's part through the QuantHost example's own calls.
     /// </summary>
     public class Quant
     {
@@ -36,27 +22,16 @@ namespace Tests.Trading
 
         public Quant()
         {
-            RuntimeBlockBroker broker = new RuntimeBlockBroker();
-            broker.AddBlock<QuantBoss>(); broker.AddBlock<GeneralManager>();
-            broker.AddBlock<TickManager>(); broker.AddBlock<TickFileSource>(); broker.AddBlock<MT4Source>();
-            broker.AddBlock<IndicatorManager>(); broker.AddBlock<Price>(); broker.AddBlock<BarList>(); broker.AddBlock<MovingAverage>();
-            broker.AddBlock<RuleManager>(); broker.AddBlock<MACross>();
-            broker.AddBlock<PositionManager>(); broker.AddBlock<SinglePosition>(); broker.AddBlock<DummyMonitor>();
-            broker.AddBlock<BRAVEBEX.BaseBlocks.PositionDB.PositionDB>(); broker.AddBlock<AccountManager>(); broker.AddBlock<DummyAccount>();
-            broker.AddBlock<MT4Account>(); broker.AddBlock<TrailingStop>(); broker.AddBlock<TextListCanvas>(); broker.AddBlock<NumberVisualizer>();
-            Web = new BlockWeb("top", broker);
-            Boss = Web[Web.AddBlock(CID.New("QuantBoss"))];
+            Web = Program.CreateWeb();
+            Boss = Program.AddQuantBoss(Web);
             BossWeb = Inner(Boss);
         }
 
-        public static IBlockWeb Inner(IBlock block)
-        {
-            return (IBlockWeb)block.ProcessRequest("ProcessMetaService", BlockMetaServiceType.Type, null, null);
-        }
+        public static IBlockWeb Inner(IBlock block) { return Program.InnerWeb(block); }
 
-        public Guid Id(string idService) { return (Guid)Boss.ProcessRequest(idService); }
+        public Guid Id(string idService) { return Program.ManagerId(Boss, idService); }
 
-        public IBlock Manager(string idService) { return BossWeb[Id(idService)]; }
+        public IBlock Manager(string idService) { return Program.Manager(Boss, idService); }
 
         public Guid AddSource(string blockType, string instrument, string key, params string[] values)
         {
@@ -68,40 +43,11 @@ namespace Tests.Trading
             return id;
         }
 
-        public Guid AddRule(string instrument, int period)
-        {
-            Guid manager = Id("GetRuleManagerId");
-            IBlockWeb web = Inner(BossWeb[manager]);
-            Guid id = web.AddBlock(CID.New("MACross"));
-            web[id]["Period"].AttachValue(period);
-            web[id]["TimeFrame"].AttachValue(1);
-            web[id]["OpenPosition"].ChainEndPoint(manager, "OpenPosition");
-            web[id]["GetIndicatorValue"].ChainEndPoint(manager, "GetIndicatorValue");
-            web[id]["Instruments"].AttachValue(instrument);
-            return id;
-        }
+        public Guid AddRule(string instrument, int period) { return Program.AddMACross(Boss, instrument, period, 1); }
 
-        public Guid AddMonitor(string blockType, Guid rule)
-        {
-            Guid manager = Id("GetPositionManagerId");
-            IBlockWeb web = Inner(BossWeb[manager]);
-            Guid id = web.AddBlock(CID.New(blockType));
-            web[id]["Rules"].AttachValue(rule);
-            foreach (string key in new[] { "GetAccountInfo", "GetOpenPositions", "GetOpenPosition", "UpdatePosition" })
-                web[id][key].ChainEndPoint(manager, key);
-            return id;
-        }
+        public Guid AddMonitor(string blockType, Guid rule) { return Program.AddMonitor(Boss, blockType, rule); }
 
-        public Guid AddAccount(Guid rule, string blockType = "DummyAccount")
-        {
-            Guid manager = Id("GetAccountManagerId");
-            IBlockWeb web = Inner(BossWeb[manager]);
-            Guid id = web.AddBlock(CID.New(blockType));
-            web[id]["Rules"].AttachValue(rule);
-            web[id]["PositionFilled"].ChainEndPoint(manager, "PositionFilled");
-            web[id]["PositionUpdated"].ChainEndPoint(manager, "PositionUpdated");
-            return id;
-        }
+        public Guid AddAccount(Guid rule, string blockType = "DummyAccount") { return Program.AddAccount(Boss, blockType, rule); }
 
         public Hashtable Stats(Guid id, StatLevel level = StatLevel.Critical)
         {
@@ -119,8 +65,7 @@ namespace Tests.Trading
         /// </summary>
         public Hashtable Run()
         {
-            Manager("GetTickServerId").ProcessRequest("Reset");
-            Manager("GetTickServerId").ProcessRequest("Start");
+            Program.StartTicks(Boss);
             return WaitTicks(delegate(Hashtable s) { return (string)s["Status"] == "Stopped"; });
         }
 

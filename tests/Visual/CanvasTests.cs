@@ -7,6 +7,7 @@ using DCRF.Common.Core;
 using DCRF.Common.Interface;
 using DCRF.Common.Kernel.Core;
 using DCRF.Common.Primitive;
+using QuantHost;
 using Tests.Trading;
 using Xunit;
 
@@ -48,22 +49,9 @@ namespace Tests.Visual
             Quant quant = new Quant();
             IBlockWeb bossWeb = quant.BossWeb;
             Guid tickManager = quant.Id("GetTickServerId");
-            Guid ma = (Guid)quant.Manager("GetIndicatorManagerId").ProcessRequest("GetIndicatorReference", CID.New("MovingAverage"),
+            quant.Manager("GetIndicatorManagerId").ProcessRequest("GetIndicatorReference", CID.New("MovingAverage"),
                 new object[] { 0, 1, 0, BarPriceType.Close }, new[] { "EURUSD" });
-
-            IBlockWeb visualizers = null, canvases = null;
-            foreach (Guid id in bossWeb.BlockHandles)
-            {
-                IBlockWeb web = Quant.Inner(bossWeb[id]);
-                if (web != null && web.Id == "VisualizerManagerWeb") visualizers = web;
-                if (web != null && web.Id == "CanvasManagerWeb") canvases = web;
-            }
-            Guid canvas = canvases.AddBlock(CID.New("TextListCanvas"));
-            canvases[canvas]["ContainerWinControl"].AttachValue(form);
-            Guid visualizer = visualizers.AddBlock(CID.New("NumberVisualizer"));
-            visualizers[visualizer]["TargetCanvas"].AttachValue(canvas);
-            visualizers[visualizer]["DataSource"].AttachEndPoint(ma, "GetIndicatorValue");
-            visualizers[visualizer].ProcessRequest("BindToSourceNotifier", tickManager, "AfterNewTick");
+            CanvasWindow.Bind(quant.Boss, form);
 
             foreach (double bid in new[] { 1.25, 1.5 })
             {
