@@ -64,9 +64,8 @@ namespace DCRF.Common.Support
             MethodInfo[] methods = instance.GetType().GetMethods();
             List<MethodInfo> filteredMethods = new List<MethodInfo>();
             //首先根据参数个数过滤.
-            foreach (MethodInfo method in methods)
+            foreach (MethodInfo m in methods)
             {
-                MethodInfo m = method;
                 if (m.Name == serviceName && Attribute.IsDefined(m, typeof(BlockServiceAttribute), true))
                 {
                     if (m.GetParameters().Length == args.Length || TakesParams(m, args.Length))
@@ -79,9 +78,8 @@ namespace DCRF.Common.Support
             if (filteredMethods.Count > 1)
             {
                 MethodInfo matched = null;
-                foreach (MethodInfo method in filteredMethods)
+                foreach (MethodInfo m in filteredMethods)
                 {
-                    MethodInfo m = method;
                     ParameterInfo [] ps = m.GetParameters();
                     int idx = 0;
                     int match = 0;
