@@ -188,8 +188,7 @@ namespace DCRF.Interface.Collection
             MemoryStream buffer = new MemoryStream();
             BinaryFormatter fmt = new BinaryFormatter();
             fmt.Serialize(buffer, properties);
-            string ret = Convert.ToBase64String(buffer.ToArray());
-            return ret;
+            return Convert.ToBase64String(buffer.ToArray());
         }
         public void ImportData(string data)
         {

@@ -68,8 +68,7 @@ namespace DCRF.Interface.Collection
                     tid = Identifier + "." + id;
                 }
             }
-            Tuple t = new Tuple(size, this._manager, tid);
-            return t;
+            return new Tuple(size, this._manager, tid);
         }
 
         public void Add(Tuple t)

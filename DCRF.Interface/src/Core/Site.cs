@@ -310,9 +310,7 @@ namespace DCRF.Interface.Core
 
             IComponent comp = this.validateComponentCall(handle, serviceName);
 
-            object ret = this.innerProcessRequest(handle, serviceName, args, comp);
-
-            return ret;
+            return this.innerProcessRequest(handle, serviceName, args, comp);
             
             
         }
@@ -331,8 +329,7 @@ namespace DCRF.Interface.Core
                     throw new Exception("Invalid call");
                 }
                 
-                object retValue = this.innerProcessRequest(siteIndex.ComponentID, serviceName, args, comp);
-                return retValue;
+                return this.innerProcessRequest(siteIndex.ComponentID, serviceName, args, comp);
             }
             handle = this.AddComponent(handle, new object[0]);
             if (handle == null)

@@ -76,8 +76,7 @@ namespace DCRF.Interface.Core
 					return null;
 				else
 				{
-					SitedComponentInfo c = components[cid];
-					return c;
+					return components[cid];
 				}
 			}
 		}
