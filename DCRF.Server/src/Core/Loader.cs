@@ -49,14 +49,14 @@ namespace DCRF.Server.Core
         public IComponent LoadComponent(string assemblyName, string className, string folder)
         {
             string fileName = Path.Combine(folder, assemblyName);
-            Assembly a = null;
+            Assembly assembly = null;
             if (Assembly.GetExecutingAssembly().GetName().Name.ToLower() == assemblyName.ToLower())
             {
-                a = Assembly.GetExecutingAssembly();
+                assembly = Assembly.GetExecutingAssembly();
             }
             else
             {
-                a = Assembly.LoadFile(fileName);
+                assembly = Assembly.LoadFile(fileName);
             }
 
             // Resolves referenced assemblies from the folders recorded below, because LoadFile
@@ -66,7 +66,7 @@ namespace DCRF.Server.Core
 
 
             //registra dove si trovano le assembly referenziate dal componente.
-            AssemblyName[] names = a.GetReferencedAssemblies();
+            AssemblyName[] names = assembly.GetReferencedAssemblies();
             for (int i = 0; i < names.Length; i++)
             {
                 AssemblyName an = names[i];
@@ -81,12 +81,12 @@ namespace DCRF.Server.Core
 
             // CreateInstance returns null for an unknown class name, and that null also fails the
             // IComponent check.
-            object obj = a.CreateInstance(className);
-            if (!(obj is IComponent))
+            object component = assembly.CreateInstance(className);
+            if (!(component is IComponent))
             {
                 throw new Exception("Invalid component. Components' main classes must implement IComponent");
             }
-            return obj as IComponent;
+            return component as IComponent;
         }
 
         private Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
