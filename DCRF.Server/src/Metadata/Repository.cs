@@ -190,10 +190,10 @@ namespace DCRF.Server.Metadata
         {
             // Throws if Folder/dcrf.xml does not exist.
             Repository temp;
-            using (StreamReader sw = new StreamReader(Path.Combine(Folder, "dcrf.xml")))
+            using (StreamReader reader = new StreamReader(Path.Combine(Folder, "dcrf.xml")))
             {
                 XmlSerializer s = new XmlSerializer(typeof(Repository));
-                temp = s.Deserialize(sw) as Repository;
+                temp = s.Deserialize(reader) as Repository;
             }
 
             // The deserializer fills temp, whose Folder is the constructor default, through the
