@@ -177,7 +177,7 @@ namespace DCRF.Server.Metadata
         /// </summary>
         public void Save()
         {
-            StreamWriter sw = new StreamWriter(Path.Combine(Folder, "dcrf.xml"));
+            StreamWriter sw = new StreamWriter(Path.Combine(Folder, Helper.Const.RepositoryConfigFilename));
             XmlSerializer s = new XmlSerializer(typeof(Repository));
             s.Serialize(sw, this);
             sw.Close();
@@ -190,7 +190,7 @@ namespace DCRF.Server.Metadata
         {
             // Throws if Folder/dcrf.xml does not exist.
             Repository temp;
-            using (StreamReader reader = new StreamReader(Path.Combine(Folder, "dcrf.xml")))
+            using (StreamReader reader = new StreamReader(Path.Combine(Folder, Helper.Const.RepositoryConfigFilename)))
             {
                 XmlSerializer s = new XmlSerializer(typeof(Repository));
                 temp = s.Deserialize(reader) as Repository;
