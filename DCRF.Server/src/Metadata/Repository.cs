@@ -177,7 +177,7 @@ namespace DCRF.Server.Metadata
         /// </summary>
         public void Save()
         {
-            StreamWriter sw = new StreamWriter(Path.Combine(Folder, "dcrf.xml"));
+            StreamWriter sw = new StreamWriter(Path.Combine(Folder, Helper.Const.RepositoryConfigFilename));
             XmlSerializer s = new XmlSerializer(typeof(Repository));
             s.Serialize(sw, this);
             sw.Close();
@@ -190,10 +190,10 @@ namespace DCRF.Server.Metadata
         {
             // Throws if Folder/dcrf.xml does not exist.
             Repository temp;
-            using (StreamReader sw = new StreamReader(Path.Combine(Folder, "dcrf.xml")))
+            using (StreamReader reader = new StreamReader(Path.Combine(Folder, Helper.Const.RepositoryConfigFilename)))
             {
                 XmlSerializer s = new XmlSerializer(typeof(Repository));
-                temp = s.Deserialize(sw) as Repository;
+                temp = s.Deserialize(reader) as Repository;
             }
 
             // The deserializer fills temp, whose Folder is the constructor default, through the
