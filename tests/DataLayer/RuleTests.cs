@@ -17,7 +17,7 @@ using I = DBML.Interface.Criteria;
 
 namespace Tests.DataLayer
 {
-    /// <summary>The rules the data layer's jobs rest on.</summary>
+    /// <summary>The rules the data layer's main uses rest on.</summary>
     [Collection("DBCore")]
     public class RuleTests : DbTest
     {

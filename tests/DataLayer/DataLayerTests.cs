@@ -41,12 +41,12 @@ namespace Tests.DataLayer
         }
     }
 
-    /// <summary>The jobs D1 to D7, one test each, through the library as a caller uses it.</summary>
+    /// <summary>The data layer's main uses, through the library as a caller uses it.</summary>
     [Collection("DBCore")]
-    public class JobTests : DbTest
+    public class DataLayerTests : DbTest
     {
         [Fact]
-        public void D1_InitializeProviderWithCacheAndProcessorHandsOutClones()
+        public void InitializeProviderWithCacheAndProcessorHandsOutClones()
         {
             HashtableCacheProvider cache = new HashtableCacheProvider();
             Recorder processor = new Recorder();
@@ -63,7 +63,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D2_RowSavedFoundChangedDeleted()
+        public void RowSavedFoundChangedDeleted()
         {
             DateTime made = new DateTime(2024, 3, 5, 14, 30, 0);
             DynamicRow row = NewItem("bolt", 3, true, made);
@@ -97,7 +97,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D2_RowsOfADateKeyADataTableAndASmallerRowClass()
+        public void RowsOfADateKeyADataTableAndASmallerRowClass()
         {
             DBCore.getInstance().Run("CREATE TABLE Meeting (Held DATETIME PRIMARY KEY, Note TEXT)");
             DynamicRow meeting = (DynamicRow)dm.NewTableRow("Meeting");
@@ -124,7 +124,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D2_SearchRowsByStringAndRelatedRows()
+        public void SearchRowsByStringAndRelatedRows()
         {
             DynamicRow owner = (DynamicRow)dm.NewTableRow("Owner");
             owner.SetFieldValue("Name", "ann");
@@ -143,7 +143,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D3_RepeatQueriesServedFromCacheUntilTheTableIsWritten()
+        public void RepeatQueriesServedFromCacheUntilTheTableIsWritten()
         {
             Listener listener = new Listener();
             HashtableCacheProvider cache = new HashtableCacheProvider();
@@ -161,7 +161,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D3_RowsServedFromTheCacheKeepTheirOwnFields()
+        public void RowsServedFromTheCacheKeepTheirOwnFields()
         {
             Init(new HashtableCacheProvider(), null);
             int id = (int)NewItem("nut", 1, false, DateTime.Today)["Id"].AsLong();
@@ -172,7 +172,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D4_StorageProcessorCalledOnEveryAccess()
+        public void StorageProcessorCalledOnEveryAccess()
         {
             Recorder processor = new Recorder();
             Init(null, processor);
@@ -185,7 +185,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D5_SelectCommandOfBothCriteriaSets()
+        public void SelectCommandOfBothCriteriaSets()
         {
             SelectCriteria sc = new SelectCriteria { topX = "5", isDistinct = true, fields = new ArrayList { "Name", "Qty" }, groupBy = "Name", having = "COUNT(*) > 1", orderBy = "Name" };
             sc.Criteria = new BaseCriteriaCollection { IsAnd = false };
@@ -212,7 +212,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D6_BusinessObjectFromReaderTableRowAndValueObjectAndBack()
+        public void BusinessObjectFromReaderTableRowAndValueObjectAndBack()
         {
             DynamicRow row = NewItem("bolt", 5, true, DateTime.Today);
             IProvider provider = DBCore.getInstance();
@@ -240,7 +240,7 @@ namespace Tests.DataLayer
         }
 
         [Fact]
-        public void D7_SchemaAsRowsReadIt()
+        public void SchemaAsRowsReadIt()
         {
             IProvider p = DBCore.getInstance();
             Assert.Equal(new[] { "Item", "Owner", "Tag" }, p.Tables().Select(t => t.tableName));
