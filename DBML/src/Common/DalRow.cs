@@ -207,8 +207,7 @@ namespace DBML.Common
 		{
 			get
 			{
-				DalField field = fields[getIndexOfField(fieldName)];
-				return field;
+				return fields[getIndexOfField(fieldName)];
 			}
 		}
 
@@ -861,8 +860,7 @@ namespace DBML.Common
 		/// <returns>字段值</returns>
 		public object GetFieldValue(string fieldName)
 		{
-			DBML.Common.DalField fieldConcerned = this[fieldName];
-			return fieldConcerned.fValue;
+			return this[fieldName].fValue;
 		}
 		/// <summary>
 		/// 设置特定字段名的字段值
@@ -930,8 +928,7 @@ namespace DBML.Common
 		/// <returns>特定字段的类型</returns>
 		public Type GetFieldType(string fieldName)
 		{
-			DalField field = this[fieldName];
-			return Common.Helper.DataRowHelper.GetInstance().FieldTypeToNativeType(field.dataType);
+			return Common.Helper.DataRowHelper.GetInstance().FieldTypeToNativeType(this[fieldName].dataType);
 		}
 	}
 }

@@ -79,9 +79,7 @@ namespace DBML.Common.Cache
 			ICacheProvider cacheProvider = DBCore.GetCacheProvider();
 			if (cacheProvider != null)
 			{
-				object newValue = new object();
-				newValue = value;
-				cacheProvider.AddEntry(key,newValue,dependencyKeys);
+				cacheProvider.AddEntry(key,value,dependencyKeys);
 			}
 		}
 

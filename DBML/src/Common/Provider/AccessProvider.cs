@@ -66,8 +66,7 @@ namespace DBML.Common.Provider
             {
                 con.Open();
                 cmd.CommandText = sql;
-                int returnValue = (int)cmd.ExecuteScalar();
-                return returnValue;
+                return (int)cmd.ExecuteScalar();
             }
             finally
             {
@@ -96,8 +95,7 @@ namespace DBML.Common.Provider
             {
                 cmd.CommandText = sql;
                 con.Open();
-                object returnValue;
-                returnValue = cmd.ExecuteScalar();
+                object returnValue = cmd.ExecuteScalar();
                 con.Close();
                 return returnValue;
             }
@@ -114,8 +112,7 @@ namespace DBML.Common.Provider
 
 		public IProvider Clone()
 		{
-			AccessProvider ap = new AccessProvider(connectionString);
-			return (IProvider) ap;
+			return new AccessProvider(connectionString);
 		}
 
 		public IDbConnection GetConnection()

@@ -81,8 +81,7 @@ namespace DBML.Common.Provider
 				cmd.CommandText = sql;
 				// Takes the numeric (decimal) result of SELECT @@IDENTITY as well as an int, such
 				// as a count.
-				int i =Convert.ToInt32(cmd.ExecuteScalar());
-				return i;
+				return Convert.ToInt32(cmd.ExecuteScalar());
 			}finally{
 				Close();
 			}
@@ -147,8 +146,7 @@ namespace DBML.Common.Provider
 		/// </summary>
 		public IProvider Clone()
 		{
-			SqlProvider prov = new SqlProvider(connectionString);
-			return prov;
+			return new SqlProvider(connectionString);
 		}
 
 		#endregion
