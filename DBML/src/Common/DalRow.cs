@@ -54,15 +54,15 @@ namespace DBML.Common
 
 		// initialize fields section
 		// simply define a field's basic info.
-		protected void DefineField(int count,string fieldName,DBML.Interface.Provider.enumDataType fieldInnerType,
+		protected void DefineField(int index,string fieldName,DBML.Interface.Provider.enumDataType fieldInnerType,
 			object fieldDefaultValue,bool requiredField)
 		{
-			fields[count] = new DalField();
-			fields[count].name      = fieldName;
-			fields[count].dataType  = fieldInnerType;
-			fields[count].fValue    = fieldDefaultValue;
-			fields[count].required  = requiredField;
-			fields[count].primary   = false; // not a primary key
+			fields[index] = new DalField();
+			fields[index].name      = fieldName;
+			fields[index].dataType  = fieldInnerType;
+			fields[index].fValue    = fieldDefaultValue;
+			fields[index].required  = requiredField;
+			fields[index].primary   = false; // not a primary key
 		}
 		// define primary keys
 		protected void DefinePKField(string fieldName)

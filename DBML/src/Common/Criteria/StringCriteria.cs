@@ -99,8 +99,8 @@ namespace DBML.Common.Criteria
 				case StringCriteriaMode.ThisWilcard:
 					// Each * becomes the SQL % wildcard before escaping, so "Sm*th" is matched as
 					// LIKE 'Sm%th'; a null value1 throws here.
-					string s2=value1.Replace("*","%");
-					r=string.Format("{0} LIKE {2}'{1}'",fieldName,EscapeLiteral(s2),nQuote);
+					string pattern=value1.Replace("*","%");
+					r=string.Format("{0} LIKE {2}'{1}'",fieldName,EscapeLiteral(pattern),nQuote);
 					break;
 				case StringCriteriaMode.Null:
 					r=string.Format("{0} IS NULL",fieldName);

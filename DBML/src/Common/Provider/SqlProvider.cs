@@ -215,9 +215,9 @@ namespace DBML.Common.Provider
 			string[] dbNames = new string[list.Count];
 			int i=0;
 			// Each value read must be a string, or the cast in the foreach throws.
-			foreach(string tbl in list)
+			foreach(string dbName in list)
 			{
-				dbNames[i++] = tbl;
+				dbNames[i++] = dbName;
 			}
 			return dbNames;
 		}
@@ -564,12 +564,12 @@ namespace DBML.Common.Provider
 		/// Runs one sp_sproc_columns call for each procedure, after the name reader is closed.
 		/// </summary>
 		public DBProcedure[] Procedures(){
-			ArrayList name = this.GetProcedureNames();
-			DBProcedure[] retarr = new DBProcedure[name.Count];
+			ArrayList names = this.GetProcedureNames();
+			DBProcedure[] retarr = new DBProcedure[names.Count];
 			for(int i=0; i< retarr.Length ; i++)
 			{
 				retarr[i]=new DBProcedure();
-				retarr[i].name = name[i].ToString();
+				retarr[i].name = names[i].ToString();
 				retarr[i].parameters = ReadSPParameters(retarr[i].name);
 			}
 			return retarr;
@@ -605,12 +605,12 @@ namespace DBML.Common.Provider
 			cmd.CommandType = CommandType.StoredProcedure;
 			SqlParameter param = new SqlParameter("@procedure_name",name);
 			cmd.Parameters.Add(param);
-			ArrayList pair = new ArrayList();
+			ArrayList parameters = new ArrayList();
 			try{
 				con.Open();
 				SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 				while(dr.Read()){
-					pair.Add(ReadSPParameter(dr));
+					parameters.Add(ReadSPParameter(dr));
 				}
 				dr.Close();
 			}finally{
@@ -618,10 +618,10 @@ namespace DBML.Common.Provider
 				cmd.Parameters.Clear();
 				Close();
 			}
-			DBProcedureParameter[] retarr = new DBProcedureParameter[pair.Count];
+			DBProcedureParameter[] retarr = new DBProcedureParameter[parameters.Count];
 			for (int i=0; i< retarr.Length ; i++)
 			{
-				retarr[i] = (DBProcedureParameter)pair[i];
+				retarr[i] = (DBProcedureParameter)parameters[i];
 			}
 			return retarr;
 		}
@@ -633,8 +633,8 @@ namespace DBML.Common.Provider
 			param.sqlType = GetSqlType((string)dr["TYPE_NAME"]);
 			// COLUMN_TYPE numbers the directions the ODBC way: 1 input, 2 input/output (how SQL Server
 			// reports OUTPUT parameters), 4 output, 5 the return value.
-			int ct =int.Parse(dr["COLUMN_TYPE"].ToString());
-			param.direction = ct == 5 ? ParameterDirection.ReturnValue : ct == 4 ? ParameterDirection.Output : ct == 2 ? ParameterDirection.InputOutput : ParameterDirection.Input;
+			int columnType =int.Parse(dr["COLUMN_TYPE"].ToString());
+			param.direction = columnType == 5 ? ParameterDirection.ReturnValue : columnType == 4 ? ParameterDirection.Output : columnType == 2 ? ParameterDirection.InputOutput : ParameterDirection.Input;
 			param.size = (int)dr["LENGTH"];
 			return param;
 		}
@@ -643,45 +643,45 @@ namespace DBML.Common.Provider
 		/// Returns C# source text such as "SqlDbType.Int" and not the enum itself; types not
 		/// listed throw.
 		/// </summary>
-		private string GetSqlType(string p){
-			string ord ="SqlDbType.";
-			switch(p){
+		private string GetSqlType(string type){
+			string prefix ="SqlDbType.";
+			switch(type){
 				case "varchar":
-					return ord+"VarChar";
+					return prefix+"VarChar";
 				case "text":
-					return ord+"Text";
+					return prefix+"Text";
 				case "char":
-					return ord+"Char";
+					return prefix+"Char";
 				case "int":
-					return ord+"Int";
+					return prefix+"Int";
 				case "bit":
-					return ord+"Bit";
+					return prefix+"Bit";
 				case "nvarchar":
-					return ord+"NVarChar";
+					return prefix+"NVarChar";
 				case "bigint":
-					return ord+"BigInt";
+					return prefix+"BigInt";
 				case "ntext":
-					return ord+"NText";
+					return prefix+"NText";
 				case "image":
-					return ord+"Image";
+					return prefix+"Image";
 				case "tinyint":
-					return ord+"TinyInt";
+					return prefix+"TinyInt";
 				case "smallint":
-					return ord+"SmallInt";
+					return prefix+"SmallInt";
 				case "float":
-					return ord+"Float";
+					return prefix+"Float";
 				case "real":
-					return ord+"Real";
+					return prefix+"Real";
 				case "money":
-					return ord+"Money";
+					return prefix+"Money";
 				case "decimal":
-					return ord+"Decimal";
+					return prefix+"Decimal";
 				case "datetime":
-					return ord+"DateTime";
+					return prefix+"DateTime";
 				case "smalldatetime":
-					return ord+"SmallDateTime";
+					return prefix+"SmallDateTime";
 				case "nchar":
-					return ord+"NChar";
+					return prefix+"NChar";
 				default:
 					throw (new Exception("Data type is not supported yet.sp"));
 			}
