@@ -54,15 +54,15 @@ namespace DBML.Common
 
 		// initialize fields section
 		// simply define a field's basic info.
-		protected void DefineField(int count,string fieldName,DBML.Interface.Provider.enumDataType fieldInnerType,
+		protected void DefineField(int index,string fieldName,DBML.Interface.Provider.enumDataType fieldInnerType,
 			object fieldDefaultValue,bool requiredField)
 		{
-			fields[count] = new DalField();
-			fields[count].name      = fieldName;
-			fields[count].dataType  = fieldInnerType;
-			fields[count].fValue    = fieldDefaultValue;
-			fields[count].required  = requiredField;
-			fields[count].primary   = false; // not a primary key
+			fields[index] = new DalField();
+			fields[index].name      = fieldName;
+			fields[index].dataType  = fieldInnerType;
+			fields[index].fValue    = fieldDefaultValue;
+			fields[index].required  = requiredField;
+			fields[index].primary   = false; // not a primary key
 		}
 		// define primary keys
 		protected void DefinePKField(string fieldName)
@@ -207,8 +207,7 @@ namespace DBML.Common
 		{
 			get
 			{
-				DalField field = fields[getIndexOfField(fieldName)];
-				return field;
+				return fields[getIndexOfField(fieldName)];
 			}
 		}
 
@@ -861,8 +860,7 @@ namespace DBML.Common
 		/// <returns>字段值</returns>
 		public object GetFieldValue(string fieldName)
 		{
-			DBML.Common.DalField fieldConcerned = this[fieldName];
-			return fieldConcerned.fValue;
+			return this[fieldName].fValue;
 		}
 		/// <summary>
 		/// 设置特定字段名的字段值
@@ -930,8 +928,7 @@ namespace DBML.Common
 		/// <returns>特定字段的类型</returns>
 		public Type GetFieldType(string fieldName)
 		{
-			DalField field = this[fieldName];
-			return Common.Helper.DataRowHelper.GetInstance().FieldTypeToNativeType(field.dataType);
+			return Common.Helper.DataRowHelper.GetInstance().FieldTypeToNativeType(this[fieldName].dataType);
 		}
 	}
 }
