@@ -12,20 +12,20 @@ namespace DBML.Common
 		public enumDataType dataType;
 		public object fValue;
 		public bool isString(){
-			return dataType == enumDataType.typeString;
+			return dataType == enumDataType.String;
 		}
 		public bool needsSingleQuote(){
 			return (
-				(this.dataType == enumDataType.typeString)||
-				(this.dataType == enumDataType.typeDate)||
-				(this.dataType == enumDataType.typeImage));
+				(this.dataType == enumDataType.String)||
+				(this.dataType == enumDataType.DateTime)||
+				(this.dataType == enumDataType.Image));
 		}
 
 		public DalField(){
 			name = "";
 			fValue = null;	
 			isDirty = false;
-			dataType = enumDataType.typeString;
+			dataType = enumDataType.String;
 		}
 		
 		public bool IsNull(){
@@ -73,9 +73,9 @@ namespace DBML.Common
          
 			if(IsNull())
 				return null;
-			if(this.dataType == enumDataType.typeBool)
+			if(this.dataType == enumDataType.Bool)
 				return (bool)fValue ==true ? "1":"0";
-			if(this.dataType == enumDataType.typeDate)
+			if(this.dataType == enumDataType.DateTime)
 			{
 				// Any provider except SQLite gets "yyyy/M/d HH:mm:ss", whatever the culture's separators, e.g.
 				// 5 March 2024 14:30 becomes "2024/3/5 14:30:00".
@@ -86,7 +86,7 @@ namespace DBML.Common
 				}
 			}
 
-			if(this.dataType == enumDataType.typeImage)
+			if(this.dataType == enumDataType.Image)
 			{
 				byte[] arrImage = (byte[])fValue;
 				// Bytes above 127 turn into '?' under ASCII; quotes are doubled here, so
@@ -174,37 +174,37 @@ namespace DBML.Common
 		public void AssignUntyped(object item){
 			switch(dataType)
 			{
-				case enumDataType.typeBool:
+				case enumDataType.Bool:
 					Assign((bool)item);
 					break;
-				case enumDataType.typeByte:
+				case enumDataType.Byte:
 					Assign((byte)item);
 					break;
-				case enumDataType.typeDate:
+				case enumDataType.DateTime:
 					Assign((System.DateTime)item);
 					break;
-				case enumDataType.typeDecimal:
+				case enumDataType.Decimal:
 					Assign((decimal)item);
 					break;
-				case enumDataType.typeDouble:
+				case enumDataType.Double:
 					Assign((double)item);
 					break;
-				case enumDataType.typeFloat:
+				case enumDataType.Float:
 					Assign((float)item);
 					break;
-				case enumDataType.typeShort:
+				case enumDataType.Int16:
 					Assign((short)item);
 					break;
-				case enumDataType.typeLong:
+				case enumDataType.Long:
 					Assign((long)item);
 					break;
-				case enumDataType.typeInt:
+				case enumDataType.Number:
 					Assign((int)item);
 					break;
-				case enumDataType.typeString:
+				case enumDataType.String:
 					Assign(item.ToString());
 					break;
-				case enumDataType.typeUnknown:
+				case enumDataType.Unknown:
 					Assign(item);
 					break;
 			}
@@ -220,7 +220,7 @@ namespace DBML.Common
 			if(quoted)
 				appquote="'";
 			string value = this.AsString();
-			if(quoted && this.dataType != enumDataType.typeImage && value != null)
+			if(quoted && this.dataType != enumDataType.Image && value != null)
 				value = value.Replace("'","''");
 			// A value of 5 in a field named id gives " (id=5) "; a string O'Brien gives "
 			// (name='O''Brien') ".

@@ -692,7 +692,7 @@ namespace DBML.Common
 			{ 
 				
 				string N = "";
-				if (fields[i].dataType == DBML.Interface.Provider.enumDataType.STRING && DBCore.ProviderType == ProviderType.SqlServer)
+				if (fields[i].dataType == DBML.Interface.Provider.enumDataType.String && DBCore.ProviderType == ProviderType.SqlServer)
 				{
 					N = "N";
 				}
@@ -762,7 +762,7 @@ namespace DBML.Common
 			for (int i=0;i<fields.Length;i++) 
 			{ 
 				string N = "";
-				if (fields[i].dataType == DBML.Interface.Provider.enumDataType.STRING && DBCore.ProviderType == ProviderType.SqlServer)
+				if (fields[i].dataType == DBML.Interface.Provider.enumDataType.String && DBCore.ProviderType == ProviderType.SqlServer)
 				{
 					N = "N";
 				}
@@ -779,7 +779,7 @@ namespace DBML.Common
 					{
 						sb1.Append("NULL");
 					}
-					else if (fields[i].dataType == DBML.Interface.Provider.enumDataType.STRING || fields[i].dataType == DBML.Interface.Provider.enumDataType.DATETIME) 
+					else if (fields[i].dataType == DBML.Interface.Provider.enumDataType.String || fields[i].dataType == DBML.Interface.Provider.enumDataType.DateTime) 
 					{
 						sb1.Append(N);
 						sb1.Append("'"); 

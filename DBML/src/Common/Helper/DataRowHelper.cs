@@ -44,27 +44,27 @@ namespace DBML.Common.Helper
 		/// </returns>
 		public Type FieldTypeToNativeType(enumDataType dType)
 		{
-			if (dType == enumDataType.BOOLEAN)
+			if (dType == enumDataType.Bool)
 				return typeof(bool);
-			else if (dType == enumDataType.BYTE)
+			else if (dType == enumDataType.Byte)
 				return typeof(byte);
-			else if (dType == enumDataType.DATETIME)
+			else if (dType == enumDataType.DateTime)
 				return typeof(DateTime);
-			else if (dType == enumDataType.DECIMAL)
+			else if (dType == enumDataType.Decimal)
 				return typeof(decimal);
-			else if (dType == enumDataType.DOUBLE)
+			else if (dType == enumDataType.Double)
 				return typeof(double);
-			else if (dType == enumDataType.FLOAT)
+			else if (dType == enumDataType.Float)
 				return typeof(float);
-			else if (dType == enumDataType.IMAGE)
+			else if (dType == enumDataType.Image)
 				return typeof(byte).MakeArrayType();
-			else if (dType == enumDataType.INT)
+			else if (dType == enumDataType.Number)
 				return typeof(int);
-			else if (dType == enumDataType.LONG)
+			else if (dType == enumDataType.Long)
 				return typeof(long);
-			else if (dType == enumDataType.OBJECT)
+			else if (dType == enumDataType.Unknown)
 				return typeof(object);
-			else if (dType == enumDataType.STRING)
+			else if (dType == enumDataType.String)
 				return typeof(string);
 			else
 				return null;
@@ -88,27 +88,27 @@ namespace DBML.Common.Helper
 		public enumDataType NativeTypeToFieldType(Type dType)
 		{
 			if (dType.Equals(typeof(bool)))
-				return enumDataType.BOOLEAN;
+				return enumDataType.Bool;
 			else if (dType.Equals(typeof(byte)))
-				return enumDataType.BYTE;
+				return enumDataType.Byte;
 			else if (dType.Equals(typeof(DateTime)))
-				return enumDataType.DATETIME;
+				return enumDataType.DateTime;
 			else if (dType.Equals(typeof(decimal)))
-				return enumDataType.DECIMAL;
+				return enumDataType.Decimal;
 			else if (dType.Equals(typeof(double)))
-				return enumDataType.DOUBLE;
+				return enumDataType.Double;
 			else if (dType.Equals(typeof(float)))
-				return enumDataType.FLOAT;
+				return enumDataType.Float;
 			else if (dType.Equals(typeof(Byte).MakeArrayType()))
-				return enumDataType.IMAGE;
+				return enumDataType.Image;
 			else if (dType.Equals(typeof(int)))
-				return enumDataType.INT;
+				return enumDataType.Number;
 			else if (dType.Equals(typeof(long)))
-				return enumDataType.LONG;
+				return enumDataType.Long;
 			else if (dType.Equals(typeof(string)))
-				return enumDataType.STRING;
+				return enumDataType.String;
 			else
-				return enumDataType.OTHER;
+				return enumDataType.Unknown;
 		}
 	}
 }

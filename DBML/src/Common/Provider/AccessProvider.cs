@@ -240,11 +240,11 @@ namespace DBML.Common.Provider
 
 		private string GetDefaultValue(enumDataType type)
 		{
-			if (type == enumDataType.INT || type == enumDataType.LONG || type == enumDataType.ULONG)
+			if (type == enumDataType.Number || type == enumDataType.Long || type == enumDataType.Long)
 			{
 				return "0";
 			}
-			if (type == enumDataType.BOOL) return "false";
+			if (type == enumDataType.Bool) return "false";
 
 			return "\"\"";
 		}
@@ -281,31 +281,31 @@ namespace DBML.Common.Provider
 			switch (dataType)
 			{
 				case (int) OleDbType.Integer:
-					fieldDataType = DBML.Interface.Provider.enumDataType.INT;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Number;
 					break;
 				case (int) OleDbType.Numeric:
-					fieldDataType = DBML.Interface.Provider.enumDataType.DECIMAL;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Decimal;
 					break;
 				case (int) OleDbType.Double:
-					fieldDataType = DBML.Interface.Provider.enumDataType.FLOAT;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Float;
 					break;
 				case (int) OleDbType.Single:
-					fieldDataType = DBML.Interface.Provider.enumDataType.FLOAT;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Float;
 					break;
 				case (int) OleDbType.SmallInt:
-					fieldDataType = DBML.Interface.Provider.enumDataType.INT;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Number;
 					break;
 				case (int) OleDbType.UnsignedTinyInt:
-					fieldDataType = DBML.Interface.Provider.enumDataType.BYTE;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Byte;
 					break;
 				case (int) OleDbType.Boolean:
-					fieldDataType = DBML.Interface.Provider.enumDataType.BOOL;
+					fieldDataType = DBML.Interface.Provider.enumDataType.Bool;
 					break;
 				case (int) OleDbType.Date:
-					fieldDataType = DBML.Interface.Provider.enumDataType.DATETIME;
+					fieldDataType = DBML.Interface.Provider.enumDataType.DateTime;
 					break;
 				case (int) OleDbType.WChar:
-					fieldDataType = DBML.Interface.Provider.enumDataType.STR;
+					fieldDataType = DBML.Interface.Provider.enumDataType.String;
 					break;
 				case (int) OleDbType.Currency:
 				case (int) OleDbType.BSTR:

@@ -318,28 +318,28 @@ namespace DBML.Common.Provider
 				case "BIT":
 				case "BOOL":
 				case "BOOLEAN":
-					return enumDataType.typeBool;
+					return enumDataType.Bool;
 				case "TINYINT":
-					return enumDataType.typeByte;
+					return enumDataType.Byte;
 				case "SMALLINT":
-					return enumDataType.typeShort;
+					return enumDataType.Int16;
 				case "INT":
-					return enumDataType.typeInt;
+					return enumDataType.Number;
 				case "INTEGER":
 				case "BIGINT":
-					return enumDataType.typeLong;
+					return enumDataType.Long;
 				case "REAL":
 				case "FLOAT":
 				case "DOUBLE":
-					return enumDataType.typeDouble;
+					return enumDataType.Double;
 				case "DECIMAL":
 				case "NUMERIC":
 				case "MONEY":
-					return enumDataType.typeDecimal;
+					return enumDataType.Decimal;
 				case "DATE":
 				case "DATETIME":
 				case "TIMESTAMP":
-					return enumDataType.typeDate;
+					return enumDataType.DateTime;
 				case "CHAR":
 				case "NCHAR":
 				case "VARCHAR":
@@ -347,12 +347,12 @@ namespace DBML.Common.Provider
 				case "TEXT":
 				case "NTEXT":
 				case "CLOB":
-					return enumDataType.typeString;
+					return enumDataType.String;
 				case "BLOB":
 				case "IMAGE":
-					return enumDataType.typeImage;
+					return enumDataType.Image;
 				default:
-					return enumDataType.typeUnknown;
+					return enumDataType.Unknown;
 			}
 		}
 

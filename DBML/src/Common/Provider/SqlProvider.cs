@@ -311,39 +311,39 @@ namespace DBML.Common.Provider
 		public enumDataType GetDataType(string type){
 			switch(type){
 				case "bit":
-					return enumDataType.typeBool;
+					return enumDataType.Bool;
 				case "tinyint":
-					return enumDataType.typeByte;
+					return enumDataType.Byte;
 				case "int":
 				// Keeps identity columns as int; InnerReadColumnData marks them as identity
 				// separately.
 				case "int identity":
-					return enumDataType.typeInt;
+					return enumDataType.Number;
 				case "bigint":
-					return enumDataType.typeLong;
+					return enumDataType.Long;
 				case "smallint":
-					return enumDataType.typeShort;
+					return enumDataType.Int16;
 				case "image":
-					return enumDataType.typeImage;
+					return enumDataType.Image;
 				case "float":
-					return enumDataType.typeDouble;
+					return enumDataType.Double;
 				case "real":
-					return enumDataType.typeFloat;
+					return enumDataType.Float;
 				case "money":
 				case "decimal":
-					return enumDataType.typeDecimal;
+					return enumDataType.Decimal;
 				case "datetime":
 				case "smalldatetime":
-					return enumDataType.typeDate;
+					return enumDataType.DateTime;
 				case "char":
 				case "nchar":
 				case "varchar":
 				case "nvarchar":
 				case "text":
 				case "ntext":
-					return enumDataType.typeString;
+					return enumDataType.String;
 				default:
-					return enumDataType.typeUnknown;
+					return enumDataType.Unknown;
 			}
 
 		}
