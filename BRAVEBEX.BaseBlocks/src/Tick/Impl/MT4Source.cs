@@ -85,14 +85,14 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
             TickData tick = new TickData();
             // Expects space-separated date, time, bid and ask. Parsing uses the current culture
             // and throws on fewer than four fields.
-            string[] ts = e.Text.Split(' ');
-            DateTime ta = DateTime.Parse(ts[0]+" "+ts[1]);
-            double tb = Double.Parse(ts[2]);
-            double ti = Double.Parse(ts[3]);
+            string[] fields = e.Text.Split(' ');
+            DateTime time = DateTime.Parse(fields[0]+" "+fields[1]);
+            double bid = Double.Parse(fields[2]);
+            double ask = Double.Parse(fields[3]);
 
-            tick.Bid = tb;
-            tick.Ask = ti;
-            tick.TimeStamp = ta.Ticks;
+            tick.Bid = bid;
+            tick.Ask = ask;
+            tick.TimeStamp = time.Ticks;
             tick.Instrument = Instrument;
 
             tickQueue.Enqueue(tick);
