@@ -62,10 +62,10 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
         private String getFileInfo(String fPath, out int dt)
         {
             String fName = Path.GetFileNameWithoutExtension(fPath);
-            String[] strArr = fName.Split('_');
-            dt = Int32.Parse(strArr[1]);
+            String[] parts = fName.Split('_');
+            dt = Int32.Parse(parts[1]);
 
-            return strArr[0];
+            return parts[0];
         }
 
         /// <summary>
@@ -84,16 +84,16 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
             int year = (dt / 10000); 
 
             // test validity date
-            DateTime dtObj = new DateTime(year, month, day);
+            DateTime date = new DateTime(year, month, day);
             // The first file sets the baseline; each later one must follow the previous date.
             if(this.lastDateObject != DateTime.MinValue)
             {
                 // allow weekend gaps
-                if (lastDateObject.AddDays(1) != dtObj)
+                if (lastDateObject.AddDays(1) != date)
                 {
                     // A gap is accepted only when the new file falls on Monday or Sunday, so
                     // Friday followed by Monday passes while a missing weekday fails.
-                    if (dtObj.DayOfWeek != DayOfWeek.Monday && dtObj.DayOfWeek != DayOfWeek.Sunday)
+                    if (date.DayOfWeek != DayOfWeek.Monday && date.DayOfWeek != DayOfWeek.Sunday)
                     {
                         return false;
                     }
@@ -107,7 +107,7 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
             }
 
             // Only accepted files advance the baseline used for the next continuity check.
-            lastDateObject = dtObj;
+            lastDateObject = date;
             files.Add(path);
             return true;
         }
@@ -201,10 +201,10 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
                 this.eof = false;
             }
 
-            String text = reader.ReadLine();
+            String line = reader.ReadLine();
             
             // get new date
-            if (text == null)
+            if (line == null)
             {
                 this.eof = true;
                 // An exhausted file is closed, then recurses once to open the next file and read its
@@ -214,7 +214,7 @@ namespace BRAVEBEX.BaseBlocks.Tick.Impl
             }
 
             // parse the line
-            String[] records = text.Split(' ');
+            String[] records = line.Split(' ');
             long ts = Int64.Parse(records[0]);
             // Double.Parse uses the current culture, so the decimal separator in the files must
             // match it.
