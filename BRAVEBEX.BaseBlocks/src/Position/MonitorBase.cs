@@ -35,9 +35,9 @@ namespace BRAVEBEX.BaseBlocks.Position
         public bool CheckNewPosition(PositionData position)
         {
             // check whether this is applicable for this rule
-            List<object> cArr = this.Connectors["Rules"].ValueArray;
+            List<object> rules = this.Connectors["Rules"].ValueArray;
             // Requests from rules not listed here are approved without running the check.
-            if (!cArr.Contains(position.OwnerRule))
+            if (!rules.Contains(position.OwnerRule))
                 return true;
 
             return this.innerCheckNewPosition(position);

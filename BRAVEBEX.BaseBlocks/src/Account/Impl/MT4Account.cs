@@ -167,8 +167,8 @@ namespace BRAVEBEX.BaseBlocks.Account.Impl
 
                                 // These replies are "True" or "False"; the requested values are
                                 // raised only on success.
-                                Boolean flag = Boolean.Parse(result);
-                                if (flag)
+                                Boolean succeeded = Boolean.Parse(result);
+                                if (succeeded)
                                 {
                                     Connectors["PositionUpdated"].Raise(info.PosId, info.Type, info.UpdatedValues);
                                 }

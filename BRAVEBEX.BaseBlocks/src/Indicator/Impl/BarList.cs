@@ -43,8 +43,8 @@ namespace BRAVEBEX.BaseBlocks.Indicator.Impl
         {
             base.InitIndicator(ar, inst);
 
-            Object[] ar2 = new Object[] { type };
-            priceId = (Guid)Connectors["GetIndicatorReference"].ProcessRequest(CID.New("Price"), ar2, instruments);
+            Object[] priceArgs = new Object[] { type };
+            priceId = (Guid)Connectors["GetIndicatorReference"].ProcessRequest(CID.New("Price"), priceArgs, instruments);
         }
 
         public override void ProcessTick(TickData tick)
