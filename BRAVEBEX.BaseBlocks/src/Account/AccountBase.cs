@@ -22,7 +22,7 @@ namespace BRAVEBEX.BaseBlocks.Account
         public Boolean CanHandlePosition(Guid ruleId)
         {
             // Matches only rules attached to the Rules connector.
-            return ((List<Object>)Connectors["Rules"].ValueArray).Contains(ruleId);
+            return Connectors["Rules"].ValueArray.Contains(ruleId);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace BRAVEBEX.BaseBlocks.Account
 
         public override void InitBlock()
         {
-            this.innerWeb = new BlockWeb("AccountM", (BlockWeb)this.blockWeb, (IContainerBlock)this);
+            this.innerWeb = new BlockWeb("AccountM", this.blockWeb, this);
         }
         #region methods
 

@@ -37,7 +37,7 @@ namespace BRAVEBEX.BaseBlocks.Position
         
         public override void InitBlock()
         {
-            this.innerWeb = new BlockWeb("PositionM", (BlockWeb)this.blockWeb, (IContainerBlock)this);
+            this.innerWeb = new BlockWeb("PositionM", this.blockWeb, this);
         }
         #endregion
 

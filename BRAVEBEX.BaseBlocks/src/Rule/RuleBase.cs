@@ -39,9 +39,9 @@ namespace BRAVEBEX.BaseBlocks.Rule
         protected bool canAcceptInstrument(String tickInstrument)
         {
             List<String> controlList = new List<string>();
-            foreach (object obj in (List<Object>)this.Connectors["Instruments"].ValueArray)
+            foreach (object instrument in this.Connectors["Instruments"].ValueArray)
             {
-                controlList.Add((string)obj);
+                controlList.Add((string)instrument);
             }
 
             return CommonLogic.InstrumentIsMatch(tickInstrument, controlList);

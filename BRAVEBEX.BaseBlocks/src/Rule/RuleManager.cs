@@ -30,7 +30,7 @@ namespace BRAVEBEX.BaseBlocks.Rule
         {
             // The inner web holds the rule blocks; each tick is fanned out to everything
             // registered here.
-            this.innerWeb = new BlockWeb("RuleM", (BlockWeb)this.blockWeb, (IContainerBlock)this);
+            this.innerWeb = new BlockWeb("RuleM", this.blockWeb, this);
 
             // let the inner service handle queries
             this.innerWeb["GetIndicatorReference"].ChainEndPoint(this.Id, "GetIndicatorReference");

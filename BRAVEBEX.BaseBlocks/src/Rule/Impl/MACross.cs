@@ -55,7 +55,7 @@ namespace BRAVEBEX.BaseBlocks.Rule.Impl
         void MACross_InstrumentsAttached(string endpointKey, string connectorKey)
         {            
             Object inst = 
-                ((List<Object>)this.Connectors[connectorKey].ProcessSingleEndPoint(endpointKey))[0];
+                this.Connectors[connectorKey].ProcessSingleEndPoint(endpointKey)[0];
             String[] instruments = new String[]{(String)inst};
 
             // configure the indicator
