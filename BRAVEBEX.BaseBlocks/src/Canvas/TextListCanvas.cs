@@ -21,7 +21,7 @@ namespace BRAVEBEX.BaseBlocks.Canvas
         /// </summary>
         public override object CreateObject(int type, params object[] specs)
         {
-            if (type == 0)
+            if (type == (int)CanvasObjectType.Text)
             {
                 myCtl.Items.Add(specs[0].ToString());
             }
