@@ -168,8 +168,8 @@ namespace DBML.Common
 			updateDirty();
 		}
 		/// <summary>
-		/// The item must already have the exact boxed type, e.g. a boxed int for typeLong throws; a
-		/// null item throws for every type except typeUnknown.
+		/// The item must already have the exact boxed type, e.g. a boxed int for Long throws; a
+		/// null item throws for every type except Unknown.
 		/// </summary>
 		public void AssignUntyped(object item){
 			switch(dataType)
